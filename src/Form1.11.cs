@@ -14,6 +14,7 @@ namespace LDSymbolic
         #region MathSymbolic
         public partial class Expression
         {
+            public Dictionary<uint, Term> terms;
             public Expression Split()
             {
                 Expression e = new Expression();
@@ -160,6 +161,88 @@ namespace LDSymbolic
                     C.AddTerm(t * f1);
                 }
                 return C;
+            }
+        }
+        /// <summary>
+        /// A monomial f1/f2 times a product of symbols. The coefficient is kept in lowest terms
+        /// with its sign on f1. symbols maps each name to its power, and str lists them in ordinal
+        /// order, so like terms share str and hash = HashString(str), their key in
+        /// Expression.terms.
+        /// </summary>
+        public class Term
+        {
+            public long f1, f2;
+            public Dictionary<string, int> symbols = new Dictionary<string, int>();
+            public string str;
+            public uint hash;
+            public Term(long _f1, long _f2, params string[] names)
+            {
+                f1 = _f1; f2 = _f2;
+                foreach (string name in names) { AddSymbol(name, 1); }
+                Update();
+            }
+            public Term(Term t, int sign)
+            {
+                f1 = t.f1 * sign; f2 = t.f2;
+                symbols = new Dictionary<string, int>(t.symbols);
+                str = t.str; hash = t.hash;
+            }
+            private void AddSymbol(string name, int power)
+            {
+                symbols.TryGetValue(name, out int old);
+                symbols[name] = old + power;
+            }
+            private void Reduce()
+            {
+                long g = GCD(f1, f2);
+                if (f2 < 0) { g = -g; }
+                f1 /= g; f2 /= g;
+            }
+            private void Update()
+            {
+                Reduce();
+                str = string.Join("*", symbols.OrderBy(o => o.Key, StringComparer.Ordinal).Select(o => o.Value == 1 ? o.Key : o.Key + "^" + o.Value));
+                hash = HashString(str);
+            }
+            public Term Replace(string oldName, string newName)
+            {
+                Term t = new Term(this, 1);
+                if (t.symbols.TryGetValue(oldName, out int power))
+                {
+                    t.symbols.Remove(oldName);
+                    t.AddSymbol(newName, power);
+                    t.Update();
+                }
+                return t;
+            }
+            public void Add(Term t) { AddFraction(t.f1, t.f2); }
+            public void Minus(Term t) { AddFraction(-t.f1, t.f2); }
+            private void AddFraction(long g1, long g2)
+            {
+                long g = GCD(f2, g2);
+                f1 = f1 * (g2 / g) + g1 * (f2 / g);
+                f2 = f2 / g * g2;
+                Reduce();
+            }
+            public void Print(StringBuilder sb)
+            {
+                sb.Append(f1 < 0 ? "-" : "+").Append(Math.Abs(f1));
+                if (f2 != 1) { sb.Append("/").Append(f2); }
+                if (str.Length > 0) { sb.Append("*").Append(str); }
+            }
+            public static Term operator *(Term a, Term b)
+            {
+                Term t = new Term(a.f1 * b.f1, a.f2 * b.f2);
+                foreach (var s in a.symbols) { t.AddSymbol(s.Key, s.Value); }
+                foreach (var s in b.symbols) { t.AddSymbol(s.Key, s.Value); }
+                t.Update();
+                return t;
+            }
+            public static Term operator *(Term a, int b)
+            {
+                Term t = new Term(a, b);
+                t.Reduce();
+                return t;
             }
         }
         #endregion

@@ -286,13 +286,6 @@ namespace LDSymbolic
     
             }
         };
-        public struct branch
-        {
-            public double len;
-            public double x, y;
-            public Form1.branch[] sub;
-            public string  name;
-        }
 
     }
 }

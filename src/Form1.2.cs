@@ -8,7 +8,7 @@ namespace LDSymbolic
 {
     public partial class Form1 : Form
     {
-        private void DeriveTheta()
+        private string DeriveTheta()
         {
             // L and N are fixed small sizes for the symbolic expansion; every loop bound and every
             // indexCount entry below is computed from them, so changing either changes all term
@@ -779,6 +779,7 @@ namespace LDSymbolic
 
             // The assembled names are joined with no separator between them.
             string loopOutput = thetaAssign.ToString();
+            return loopOutput;
         }
     }
 }

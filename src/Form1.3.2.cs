@@ -174,14 +174,5 @@ namespace LDSymbolic
             r2w = r2all / r2w2;
             r2dw = r2dall / r2dw2;
         }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && components != null)
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
     }
 }

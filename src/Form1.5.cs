@@ -26,6 +26,26 @@ namespace LDSymbolic
         }
 
         /// <summary>
+        /// Buttons 11, 9 and 10 run the derivation their Tag names (0 theta, 1 gamma, 2 gamma12)
+        /// and show what it gives, an expression one term a line (a text box lays out lines of
+        /// many thousand characters very slowly).
+        /// </summary>
+        private void toolStripButtonDerive_Click(object sender, EventArgs e)
+        {
+            Expression a = new Expression(), b = new Expression();
+            Func<Expression, string> lines = x => x.Print().Replace("+", "\r\n+").Replace("-", "\r\n-");
+            switch ((int)((ToolStripButton)sender).Tag)
+            {
+                case 0:
+                    string cells = DeriveTheta();
+                    textBox2.Text = "g[i,j] cells left after the corrections: " + (cells.Length > 0 ? cells : "none");
+                    break;
+                case 1: DeriveGamma(ref a, ref b); textBox2.Text = "a =" + lines(a) + "\r\n\r\nb =" + lines(b); break;
+                case 2: DeriveGamma12(ref a, ref b); textBox2.Text = "left_expression =" + lines(a); break;
+            }
+        }
+
+        /// <summary>
         /// Returns a new 13×4 table on every call. Every entry divides by n³, and most also by v,
         /// v² or v³. Because this is double arithmetic, n = 0 or v = 0 gives Infinity or NaN
         /// instead of throwing.

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Windows.Forms;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
@@ -985,6 +987,43 @@ namespace LDSymbolic
 
             // Nothing else keeps a reference to this array, so the caller may change it freely.
             return output;
+        }
+
+        /// <summary>
+        /// Expected r² (type 0) or r2d (type 1) of a sample at the steady state of drift and
+        /// recombination. The 13 non-identity coefficients X start at X0 (VecOne when null) and
+        /// move by GetOmega until their direction settles; the step is squared each time, so that
+        /// slow directions settle too. Tab2 (GetTab2) weighs X into the moments of the measure.
+        /// </summary>
+        private static double Getd2Exact(double[,] Tab2, int MS, double Ne, double v, double ff, double c, Matrix<double> X0, int type)
+        {
+            Matrix<double> step = Matrix<double>.Build.DenseOfArray(GetOmega(MS, Ne, v, ff, c));
+            Matrix<double> X = X0 ?? VecOne;
+            for (int i = 0; i < 100; i++)
+            {
+                Matrix<double> Y = step * X;
+                Y /= Y.Enumerate().Max(o => Math.Abs(o));
+                bool settled = (Y - X).Enumerate().All(o => Math.Abs(o) < 1E-13);
+                X = Y;
+                if (settled) { break; }
+                step *= step;
+                step /= step.Enumerate().Max(o => Math.Abs(o));
+            }
+            return Getd2(Tab2, X, type);
+        }
+        /// <summary>
+        /// The ratio of the two LD moments that Tab2 weighs out of X. At X = VecOne, the sample
+        /// alone, it is 1/(nv-1) for r² and 1/(n-1) for r2d.
+        /// </summary>
+        private static double Getd2(double[,] Tab2, Matrix<double> X, int type)
+        {
+            double a = 0, b = 0;
+            for (int i = 0; i < 13; i++)
+            {
+                a += Tab2[i, type] * X[i, 0];
+                b += Tab2[i, type + 2] * X[i, 0];
+            }
+            return a / b;
         }
     }
 }

@@ -689,6 +689,130 @@ namespace LDSymbolic
 
         }
 
+        /// <summary>
+        /// Two-locus non-identity frequencies of the population g (N individuals of v copies;
+        /// columns 2k and 2k+1 are loci A and B of pair k). Theta: A and B both differ between H1
+        /// and H2; Gamma: A differs between H1 and H2, B between H1 and H3; Delta: A differs
+        /// between H1 and H2, B between H3 and H4. Each is averaged over the locus pairs and over
+        /// every draw of distinct copies that places them in individuals as its row of GetOmega
+        /// does (≍ same individual, ～ another): Theta1 H1≍H2, Theta2 H1～H2; Gamma1 H1～H2≍H3,
+        /// Gamma2 H1≍H2～H3 or H1≍H3～H2, Gamma3 all apart, Gamma4 all in one; Delta1 H1≍H3～H2≍H4
+        /// or H1≍H4～H2≍H3, Delta2 H1≍H2～H3≍H4, Delta3 one of H1, H2 with one of H3, H4 and the
+        /// others apart, Delta4 H1≍H2 or H3≍H4 and the others apart, Delta5 all apart, Delta6 all
+        /// in one, Delta7 three in one. A configuration that v or N rules out gives NaN.
+        /// </summary>
+        private void nonideneity(int[,] g, int N, int v, ref double Theta1, ref double Theta2, ref double Gamma1,
+            ref double Gamma2, ref double Gamma3, ref double Gamma4, ref double Delta1, ref double Delta2, ref double Delta3,
+            ref double Delta4, ref double Delta5, ref double Delta6, ref double Delta7)
+        {
+            int Nv = N * v;
+            int LL = g.GetLength(1) / 2;
+            // s[row] sums the indicator over the draws of that row's configuration, n[row] counts
+            // the draws.
+            double[] s = new double[13], n = new double[13];
+            int[,] A = new int[Nv, Nv], B = new int[Nv, Nv];
+            // RA, RB: per copy, the sum over copies of other individuals. WB: per individual, the
+            // sum over its ordered pairs of copies; CB: between two individuals; RowB: from one
+            // individual to all others.
+            double[] RA = new double[Nv], RB = new double[Nv];
+            double[] WB = new double[N], RowB = new double[N], SA = new double[N], SB = new double[N], SAB = new double[N];
+            double[,] CB = new double[N, N];
+            for (int k = 0; k < LL; k++)
+            {
+                Array.Clear(RA, 0, Nv); Array.Clear(RB, 0, Nv);
+                Array.Clear(WB, 0, N); Array.Clear(RowB, 0, N); Array.Clear(CB, 0, N * N);
+                for (int c = 0; c < Nv; c++)
+                {
+                    for (int d = 0; d < Nv; d++)
+                    {
+                        A[c, d] = g[c, k + k] != g[d, k + k] ? 1 : 0;
+                        B[c, d] = g[c, k + k + 1] != g[d, k + k + 1] ? 1 : 0;
+                        if (c / v == d / v) { WB[c / v] += B[c, d]; }
+                        else { RA[c] += A[c, d]; RB[c] += B[c, d]; CB[c / v, d / v] += B[c, d]; RowB[c / v] += B[c, d]; }
+                        if (c == d) { continue; }
+                        s[c / v == d / v ? 0 : 1] += A[c, d] * B[c, d];
+                    }
+                }
+                double WBt = WB.Sum(), CBt = RowB.Sum();
+                n[0] += Nv * (v - 1.0);
+                n[1] += Nv * (N - 1.0) * v;
+                for (int c = 0; c < Nv; c++)
+                {
+                    int I0 = c / v;
+                    Array.Clear(SA, 0, N); Array.Clear(SB, 0, N); Array.Clear(SAB, 0, N);
+                    for (int d = 0; d < Nv; d++)
+                    {
+                        SA[d / v] += A[c, d]; SB[d / v] += B[c, d]; SAB[d / v] += A[c, d] * B[c, d];
+                    }
+                    double same = 0;
+                    for (int J = 0; J < N; J++)
+                    {
+                        if (J != I0) { same += SA[J] * SB[J]; s[2] += SA[J] * SB[J] - SAB[J]; }
+                    }
+                    s[3] += SA[I0] * RB[c] + SB[I0] * RA[c];
+                    s[4] += RA[c] * RB[c] - same;
+                    s[5] += SA[I0] * SB[I0] - SAB[I0];
+                    for (int d = 0; d < Nv; d++)
+                    {
+                        if (d == c || A[c, d] == 0) { continue; }
+                        int I1 = I0, I2 = d / v;
+                        if (I1 == I2)
+                        {
+                            for (int e = I1 * v; e < I1 * v + v; e++)
+                            {
+                                if (e == c || e == d) { continue; }
+                                s[12] += 2 * RB[e];
+                                for (int f = I1 * v; f < I1 * v + v; f++)
+                                {
+                                    if (f != c && f != d) { s[11] += B[e, f]; }
+                                }
+                            }
+                            s[7] += WBt - WB[I1];
+                            s[9] += CBt - 2 * RowB[I1];
+                        }
+                        else
+                        {
+                            for (int e = I1 * v; e < I1 * v + v; e++)
+                            {
+                                if (e == c) { continue; }
+                                double toI2 = 0;
+                                for (int f = I2 * v; f < I2 * v + v; f++) { toI2 += B[e, f]; if (f != d) { s[6] += 2 * B[e, f]; } }
+                                for (int f = I1 * v; f < I1 * v + v; f++) { if (f != c) { s[12] += B[e, f]; } }
+                                s[8] += 2 * (RB[e] - toI2);
+                            }
+                            for (int e = I2 * v; e < I2 * v + v; e++)
+                            {
+                                if (e == d) { continue; }
+                                double toI1 = 0;
+                                for (int f = I1 * v; f < I1 * v + v; f++) { toI1 += B[e, f]; }
+                                for (int f = I2 * v; f < I2 * v + v; f++) { if (f != d) { s[12] += B[e, f]; } }
+                                s[8] += 2 * (RB[e] - toI1);
+                            }
+                            s[9] += WBt - WB[I1] - WB[I2];
+                            s[10] += CBt - 2 * RowB[I1] - 2 * RowB[I2] + 2 * CB[I1, I2];
+                        }
+                    }
+                }
+                // Draws per row: H1 first (Nv ways), then H2 ... by where each lies.
+                double nv = Nv, v1 = v - 1.0, v2 = v - 2.0, N1 = N - 1.0, N2 = N - 2.0;
+                n[2] += nv * N1 * v * v1;
+                n[3] += nv * 2 * v1 * N1 * v;
+                n[4] += nv * N1 * v * N2 * v;
+                n[5] += nv * v1 * v2;
+                n[6] += nv * N1 * v * 2 * v1 * v1;
+                n[7] += nv * v1 * N1 * v * v1;
+                n[8] += nv * N1 * v * 4 * v1 * N2 * v;
+                n[9] += nv * v1 * N1 * v * N2 * v + nv * N1 * v * N2 * v * v1;
+                n[10] += nv * N1 * v * N2 * v * (N - 3.0) * v;
+                n[11] += nv * v1 * v2 * (v - 3.0);
+                n[12] += nv * v1 * 2 * v2 * N1 * v + nv * N1 * v * 2 * v1 * v2;
+            }
+            Theta1 = s[0] / n[0]; Theta2 = s[1] / n[1];
+            Gamma1 = s[2] / n[2]; Gamma2 = s[3] / n[3]; Gamma3 = s[4] / n[4]; Gamma4 = s[5] / n[5];
+            Delta1 = s[6] / n[6]; Delta2 = s[7] / n[7]; Delta3 = s[8] / n[8]; Delta4 = s[9] / n[9];
+            Delta5 = s[10] / n[10]; Delta6 = s[11] / n[11]; Delta7 = s[12] / n[12];
+        }
+
         private void toolStripButton4_Click(object sender, EventArgs e)
         {
             // The same handler may serve a second button; when the sender is not toolStripButton4,

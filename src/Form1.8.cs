@@ -336,6 +336,43 @@ namespace LDSymbolic
         }
 
         /// <summary>
+        /// Estimates Ne from the r2 (type 0) and r2d (type 1) of a sample of q individuals, by
+        /// bisection on log Ne of their expectation: a share rho of the locus pairs lie on one
+        /// chromosome, whose copies come from the same half-sets (c = 1/2), and the rest are free
+        /// (c = 1 - 1/v). A value at or below that of the sample alone gives an infinite Ne. acc
+        /// gets (sum, sum of squares, count) of Ne and of 1/Ne for each type; an infinite Ne adds
+        /// 0 to 1/Ne and nothing to Ne. A NaN value, from a level with no polymorphic pair, adds
+        /// nothing.
+        /// </summary>
+        private void SolveNe(int q, int v, int ff, int MatingSystem, double r2, double r2d, double[] acc, double Ne, double rho)
+        {
+            double[,] Tab2 = GetTab2(q, v);
+            double[] obs = { r2, r2d };
+            for (int type = 0; type < 2; type++)
+            {
+                if (double.IsNaN(obs[type])) { continue; }
+                double est = double.PositiveInfinity;
+                if (obs[type] > Getd2(Tab2, VecOne, type))
+                {
+                    double lo = Math.Log(2), hi = Math.Log(1E9);
+                    for (int i = 0; i < 40; i++)
+                    {
+                        double mid = (lo + hi) / 2, ne = Math.Exp(mid);
+                        double expect = rho * Getd2Exact(Tab2, MatingSystem, ne, v, ff, 0.5, null, type)
+                            + (1 - rho) * Getd2Exact(Tab2, MatingSystem, ne, v, ff, 1.0 - 1.0 / v, null, type);
+                        if (expect > obs[type]) { lo = mid; } else { hi = mid; }
+                    }
+                    est = Math.Exp((lo + hi) / 2);
+                }
+                lock (acc)
+                {
+                    if (!double.IsInfinity(est)) { acc[type * 6] += est; acc[type * 6 + 1] += est * est; acc[type * 6 + 2]++; }
+                    acc[type * 6 + 3] += 1 / est; acc[type * 6 + 4] += 1 / (est * est); acc[type * 6 + 5]++;
+                }
+            }
+        }
+
+        /// <summary>
         /// Draws index k with probability freq[k] by subtracting along the array. If rounding
         /// leaves the draw past the last bucket, it returns the last index. An empty freq returns
         /// 0.

@@ -19,7 +19,8 @@ namespace LDSymbolic
             // but only when c <= 0.5.
             if (v == 2 && c > 0.5) return;
             if (v == 8 && (Ne > 200 || n > 200)) return;
-            if (File.Exists("simulation\\" + id + ".txt") && c <= 0.5) return;
+            // Path.Combine: under Mono, File.Exists does not take '\\' as a separator.
+            if (File.Exists(Path.Combine("simulation", id + ".txt")) && c <= 0.5) return;
             // Any c above 0.5 means free reassortment of copies. It is replaced by 1 - 1/v, for
             // example 0.75 for v = 4, so the output column records the effective rate.
             if (c > 0.5)

@@ -18,7 +18,6 @@ namespace LDSymbolic
     public partial class Form1 : Form
     {
         string[] ARGS;
-        private IContainer components;
         private ToolStrip toolStrip1;
         private ToolStripButton toolStripButton3;
         private ToolStripButton toolStripButton2;
@@ -616,18 +615,33 @@ namespace LDSymbolic
         public static double maxx;
         double[,] BINOMIAL;
         public static MathNet.Numerics.LinearAlgebra.Matrix<double> VecOne;
-        public struct _collect
-        {
-            public double[] len1, len2, len3;
-            public double[,] r2;
-            public double ss;
-        }
-        public struct _r2 { public int NN; public double p; public double r2; }
         public static _collect[,] s4pool;
         public static double[] truepos;
         public static int[] truechrom;
         public static _r2[,] truer2;
         public static double truess;
+        /// <summary>
+        /// Number of processes a batch grid is shared by (b in "ab"). It divides thread counts, so
+        /// it is never 0.
+        /// </summary>
+        public static int glodiv = 1;
+        /// <summary>
+        /// Simulation4 splits each allele frequency into s4sep bins, collects s4count samples per
+        /// bin pair (s4tc counts them all), and keeps every sample when s4debug is set.
+        /// </summary>
+        public static int s4sep = 20;
+        public static int s4count = 1000;
+        public static bool s4debug = false;
+        public static int s4tc;
+        public static int ctid;
+        public static int locithreshold = 30;
+        public static uint[] cryptTable;
+        public static int maxnamelen;
+        static readonly double[] GAMMA_P = { 0.99999999999980993, 676.5203681218851, -1259.1392167224028,
+            771.32342877765313, -176.61502916214059, 12.507343278686905, -0.13857109526572012,
+            9.9843695780195716E-6, 1.5056327351493116E-7 };
+        static readonly double[] GAMMA_P2 = { 1.000000000190015, 76.18009172947146, -86.50532032941677,
+            24.01409824083091, -1.231739572450155, 0.1208650973866179E-2, -0.5395239384953E-5 };
 
         /// <summary>
         /// VecOne is a 13x1 column of ones. BINOMIAL caches C(i,j) for 0 &lt;= j &lt;= i &lt; 20.
@@ -661,7 +675,7 @@ namespace LDSymbolic
         /// Each condition is read as exactly three characters: a label, a relation symbol, and a
         /// second label. The condition holds when the strongest relation found between the two
         /// labels' first occurrences in the pattern equals the relation in the condition. Ranks run
-        /// ～=1, ?=2, ≡=3, and any other symbol is 4.
+        /// ～=1, ≍=2, ≡=3, and any other symbol is 4.
         /// </summary>
         private bool ismatch(string cond, string pattern)
         {
@@ -671,7 +685,7 @@ namespace LDSymbolic
             switch (cond[1])
             {
                 case '≡': c = 3; break;
-                case '?': c = 2; break;
+                case '≍': c = 2; break;
                 case '～': c = 1; break;
                 default: c = 4; break;
             }
@@ -688,7 +702,7 @@ namespace LDSymbolic
             for (int i = mid1 + 1; i < mid2; i++)
             {
                 if ((pattern[i] == '≡') & mid3 >= 3) { mid3 = 3; }
-                if ((pattern[i] == '?') & mid3 >= 2) { mid3 = 2; }
+                if ((pattern[i] == '≍') & mid3 >= 2) { mid3 = 2; }
                 if ((pattern[i] == '～') & mid3 >= 1) { mid3 = 1; }
             }
             return c == mid3;
