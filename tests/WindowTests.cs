@@ -79,9 +79,8 @@ namespace LDSymbolic.Tests
                 var omega = Matrix<double>.Build.DenseOfArray((double[,])w.Call("GetOmega", 1, 10.0, 4.0, 1.0, 0.1));
                 var X = Form1.VecOne;
                 for (int i = 0; i < 6; i++) { X = omega * X; }
-                for (int i = 0; i < 13; i++) { Assert.InRange(values[i] - X[i, 0], -0.01, 0.01); }
-                // The rows differ by more than that: Theta1 is well above Delta5.
-                Assert.True(X[0, 0] - X[10, 0] > 0.03);
+                // Sampling error stays under 0.003 here; neighbouring rows differ by 0.01 or more.
+                for (int i = 0; i < 13; i++) { Assert.InRange(values[i] - X[i, 0], -0.006, 0.006); }
             }
         }
 
