@@ -772,21 +772,18 @@ namespace LDSymbolic
                         }
                         else
                         {
-                            for (int e = I1 * v; e < I1 * v + v; e++)
+                            // H3 in the individual of H1 (own = I1, skip = c) or of H2, H4 in the
+                            // same one, in the other, or in a third.
+                            foreach (var (own, other, skip, otherSkip) in new[] { (I1, I2, c, d), (I2, I1, d, c) })
                             {
-                                if (e == c) { continue; }
-                                double toI2 = 0;
-                                for (int f = I2 * v; f < I2 * v + v; f++) { toI2 += B[e, f]; if (f != d) { s[6] += 2 * B[e, f]; } }
-                                for (int f = I1 * v; f < I1 * v + v; f++) { if (f != c) { s[12] += B[e, f]; } }
-                                s[8] += 2 * (RB[e] - toI2);
-                            }
-                            for (int e = I2 * v; e < I2 * v + v; e++)
-                            {
-                                if (e == d) { continue; }
-                                double toI1 = 0;
-                                for (int f = I1 * v; f < I1 * v + v; f++) { toI1 += B[e, f]; }
-                                for (int f = I2 * v; f < I2 * v + v; f++) { if (f != d) { s[12] += B[e, f]; } }
-                                s[8] += 2 * (RB[e] - toI1);
+                                for (int e = own * v; e < own * v + v; e++)
+                                {
+                                    if (e == skip) { continue; }
+                                    double toOther = 0;
+                                    for (int f = other * v; f < other * v + v; f++) { toOther += B[e, f]; if (f != otherSkip) { s[6] += B[e, f]; } }
+                                    for (int f = own * v; f < own * v + v; f++) { if (f != skip) { s[12] += B[e, f]; } }
+                                    s[8] += 2 * (RB[e] - toOther);
+                                }
                             }
                             s[9] += WBt - WB[I1] - WB[I2];
                             s[10] += CBt - 2 * RowB[I1] - 2 * RowB[I2] + 2 * CB[I1, I2];
@@ -802,10 +799,10 @@ namespace LDSymbolic
                 n[6] += nv * N1 * v * 2 * v1 * v1;
                 n[7] += nv * v1 * N1 * v * v1;
                 n[8] += nv * N1 * v * 4 * v1 * N2 * v;
-                n[9] += nv * v1 * N1 * v * N2 * v + nv * N1 * v * N2 * v * v1;
+                n[9] += 2 * nv * v1 * N1 * v * N2 * v;
                 n[10] += nv * N1 * v * N2 * v * (N - 3.0) * v;
                 n[11] += nv * v1 * v2 * (v - 3.0);
-                n[12] += nv * v1 * 2 * v2 * N1 * v + nv * N1 * v * 2 * v1 * v2;
+                n[12] += 4 * nv * v1 * v2 * N1 * v;
             }
             Theta1 = s[0] / n[0]; Theta2 = s[1] / n[1];
             Gamma1 = s[2] / n[2]; Gamma2 = s[3] / n[3]; Gamma3 = s[4] / n[4]; Gamma4 = s[5] / n[5];
