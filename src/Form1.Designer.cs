@@ -44,6 +44,7 @@ namespace LDSymbolic
             this.toolStripButton9 = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton10 = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton12 = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButton17 = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton13 = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton14 = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton15 = new System.Windows.Forms.ToolStripButton();
@@ -91,13 +92,13 @@ namespace LDSymbolic
             this.toolStripButton3, this.toolStripButton2, this.toolStripButton1, this.toolStripProgressBar1,
             this.toolStripSeparator1, this.toolStripButton4, this.toolStripButton16, this.toolStripButton5,
             this.toolStripButton6, this.toolStripButton7, this.toolStripButton8, this.toolStripButton11,
-            this.toolStripButton9, this.toolStripButton10, this.toolStripButton12, this.toolStripButton13,
+            this.toolStripButton9, this.toolStripButton10, this.toolStripButton12, this.toolStripButton17, this.toolStripButton13,
             this.toolStripButton14, this.toolStripButton15});
             this.toolStrip1.LayoutStyle = System.Windows.Forms.ToolStripLayoutStyle.Flow;
             this.toolStrip1.Name = "toolStrip1";
             this.toolStrip1.TabIndex = 0;
             // 
-            // toolStripButton3 .. toolStripButton16: each shows its text only
+            // toolStripButton3 .. toolStripButton17: each shows its text only
             // 
             this.toolStripButton3.Name = "toolStripButton3";
             this.toolStripButton3.Text = "Check theta";
@@ -117,6 +118,9 @@ namespace LDSymbolic
             this.toolStripButton12.Name = "toolStripButton12";
             this.toolStripButton12.Text = "Simulate r² (allele proportions)";
             this.toolStripButton12.Click += new System.EventHandler(this.toolStripButton12_Click);
+            this.toolStripButton17.Name = "toolStripButton17";
+            this.toolStripButton17.Text = "Identity coefficients (allele proportions)";
+            this.toolStripButton17.Click += new System.EventHandler(this.toolStripButton12_Click);
             this.toolStripButton16.Name = "toolStripButton16";
             this.toolStripButton16.Text = "Identity coefficients";
             this.toolStripButton16.Click += new System.EventHandler(this.toolStripButton4_Click);
@@ -288,5 +292,6 @@ namespace LDSymbolic
         #endregion
 
         private System.Windows.Forms.ToolStripButton toolStripButton16;
+        private System.Windows.Forms.ToolStripButton toolStripButton17;
     }
 }

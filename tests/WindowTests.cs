@@ -65,23 +65,39 @@ namespace LDSymbolic.Tests
             }
         }
 
-        [Fact]
-        public void IdentityCoefficientsAgreeWithGetOmega()
+        /// <summary>Clicks button with MS 1, F = M = 5, v 4, c 0.1, 6 generations, 2400 replicates of 10
+        /// locus pairs, and checks the 13 coefficients against GetOmega^6 · X0.</summary>
+        static void AssertAgreesWithGetOmega(string button, Matrix<double> X0)
         {
             using (var w = new Window())
             {
-                // MS 1, F = M = 5, v 4, c 0.1, 6 generations, 400 replicates of 10 locus pairs.
-                foreach (var (box, text) in new[] { ("toolStripTextBox1", "5"), ("toolStripTextBox3", "5"), ("toolStripTextBox4", "400"), ("toolStripTextBox6", "6") })
+                foreach (var (box, text) in new[] { ("toolStripTextBox1", "5"), ("toolStripTextBox3", "5"), ("toolStripTextBox4", "2400"), ("toolStripTextBox6", "6") })
                     w.Set(box, text);
-                var values = w.Click("toolStripButton16").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
+                var values = w.Click(button).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
                     .Skip(7).Select(l => double.Parse(l.Split('=')[1], CultureInfo.InvariantCulture)).ToArray();
                 Assert.Equal(13, values.Length);
                 var omega = Matrix<double>.Build.DenseOfArray((double[,])w.Call("GetOmega", 1, 10.0, 4.0, 1.0, 0.1));
-                var X = Form1.VecOne;
+                var X = X0;
                 for (int i = 0; i < 6; i++) { X = omega * X; }
-                // Sampling error stays under 0.003 here; neighbouring rows differ by 0.01 or more.
+                // The standard error stays under 0.0016 here (measured over repeated runs).
                 for (int i = 0; i < 13; i++) { Assert.InRange(values[i] - X[i, 0], -0.006, 0.006); }
             }
+        }
+
+        [Fact]
+        public void IdentityCoefficientsAgreeWithGetOmega()
+        {
+            AssertAgreesWithGetOmega("toolStripButton16", Form1.VecOne);
+        }
+
+        [Fact]
+        public void IdentityCoefficientsFromAlleleProportionsAgreeWithGetOmega()
+        {
+            // Proportions 1,3 over 40 copies: copies 0-9 carry allele 0 at both loci, the rest
+            // allele 1, so individual 2 holds two of each. Theta1 = 8/120 (its differing ordered
+            // pairs), Theta2 = (2·10·30 − 8)/1440; the rest counted the same way.
+            AssertAgreesWithGetOmega("toolStripButton17", Matrix<double>.Build.DenseOfColumnArrays(new[] {
+                1 / 15.0, 37 / 90.0, 34 / 90.0, 1 / 30.0, 37 / 180.0, 1 / 30.0, 31 / 90.0, 0, 107 / 540.0, 7 / 270.0, 13 / 90.0, 1 / 15.0, 1 / 30.0 }));
         }
 
         [Fact]
