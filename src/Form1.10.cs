@@ -147,7 +147,7 @@ namespace LDSymbolic
                 {
                     // An ungrouped marker joins the group with the highest getwr2, and only if
                     // that score exceeds mincap2. Markers added earlier in the sweep count toward
-                    // later scores.
+                    // later scores, and the sweep repeats until no marker joins.
                     if (getgrpid(grp, k) == -1)
                     {
                         double max = -1;
@@ -164,6 +164,7 @@ namespace LDSymbolic
                         if (max > mincap2)
                         {
                             grp[bestgid].Add(k, rnd);
+                            changed = true;
                         }
                     }
                 }

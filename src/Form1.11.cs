@@ -697,6 +697,10 @@ namespace LDSymbolic
         #endregion
         #region LOCIForce
 
+        /// <summary>
+        /// The operators relate two (i, j) pairs: &gt; both equal, == the same i with another j,
+        /// &lt; another i; != is the negation of ==.
+        /// </summary>
         public struct haplotype
         {
             int i, j;
@@ -718,7 +722,7 @@ namespace LDSymbolic
             }
             public static bool operator !=(haplotype a, haplotype b)
             {
-                return a.i == b.i && a.j != b.j;
+                return !(a == b);
             }
         }
 
@@ -740,16 +744,15 @@ namespace LDSymbolic
             {
                 // Only values with r2 and r2d both in [0,1] are counted, and at most s4count of
                 // them. Anything else is dropped without a message.
-                if (_r2 >= 0 && _r2 <= 1 && _r2d >= 0 && _r2d <= 1 && count < s4count)
+                // The limit, the arrays, the sums and the shared counter s4tc are all handled
+                // inside a lock on s4pool, because Add can be reached from several threads at once.
+                lock (s4pool)
                 {
-                    // The per-sample arrays are allocated only when s4debug is set, and only on
-                    // the first accepted value.
-                    if (count == 0) { if (s4debug) { r2l = new double[s4count];  r2dl = new double[s4count]; } }
-
-                    // The sums and the shared counter s4tc are updated inside a lock on s4pool,
-                    // because Add can be reached from several threads at once.
-                    lock (s4pool)
+                    if (_r2 >= 0 && _r2 <= 1 && _r2d >= 0 && _r2d <= 1 && count < s4count)
                     {
+                        // The per-sample arrays are allocated only when s4debug is set, and only
+                        // on the first accepted value.
+                        if (count == 0) { if (s4debug) { r2l = new double[s4count];  r2dl = new double[s4count]; } }
                         s4tc++;
                         // Frequencies are folded and ordered the same way as in _r2.Set, so the
                         // running sums pa and qb add up minor-allele values with the smaller one
@@ -1159,11 +1162,15 @@ namespace LDSymbolic
                 // its own position list and residual matrices, and only the best result is shared.
                 Parallel.For(0, 100, new ParallelOptions { MaxDegreeOfParallelism = 6 }, m =>
                    {
+                       // rnd is shared by the runs and not thread-safe, so each run takes its
+                       // own Random, seeded from rnd under a lock.
+                       Random subrnd;
+                       lock (this) { subrnd = new Random(rnd.Next()); }
                        double[,] dm = new double[n1, n1];
                        double[,] dp = new double[n1, n1];
                        double ss = 0; double ssp = 0;
                        var pos = ids.Select(o => new _idpos(o.id, o.pos)).ToList();
-                       for (int i = 0; i < pos.Count; i++) { pos[i].pos = rnd.NextDouble() * n1; }
+                       for (int i = 0; i < pos.Count; i++) { pos[i].pos = subrnd.NextDouble() * n1; }
 
                        ss = 0;
                        for (int i1 = 0; i1 < n1; i1++)
@@ -1190,12 +1197,12 @@ namespace LDSymbolic
                                //2 a pair of beads and change their order with probability
                                int p1 = -1, p2 = -1; double pos1 = -1, pos2 = -1;
                                double test;
-                               if (rnd.NextDouble() < 0.5)
+                               if (subrnd.NextDouble() < 0.5)
                                {
                                    // p2 is drawn from n1-1 values and shifted past p1, so it
                                    // always differs from p1 without a retry.
-                                   p1 = rnd.Next(n1);
-                                   p2 = rnd.Next(n1 - 1);
+                                   p1 = subrnd.Next(n1);
+                                   p2 = subrnd.Next(n1 - 1);
                                    if (p2 >= p1) { p2++; }
                                    // This move swaps the positions of two members. pos1 is the new
                                    // position of p1 and pos2 that of p2.
@@ -1232,8 +1239,8 @@ namespace LDSymbolic
                                {
                                    // This move places one member at a uniform random position in
                                    // [0, n1). p2 stays -1, which marks it as a single move below.
-                                   p1 = rnd.Next(n1);
-                                   pos1 = rnd.NextDouble() * n1;
+                                   p1 = subrnd.Next(n1);
+                                   pos1 = subrnd.NextDouble() * n1;
                                    ssp = ss;
                                    double dist2;
                                    double adjr22;
@@ -1252,7 +1259,7 @@ namespace LDSymbolic
                                // The acceptance rule takes every improvement. A worse move is
                                // taken with probability exp(test/(npair*t)), so the temperature
                                // acts on the mean residual per pair rather than on the total.
-                               if (test > 0 || (rnd.NextDouble() < Math.Exp(test / (npair * t))))
+                               if (test > 0 || (subrnd.NextDouble() < Math.Exp(test / (npair * t))))
                                {
                                    //take the new placement
                                    pos[p1].pos = pos1;

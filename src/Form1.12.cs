@@ -94,7 +94,8 @@ namespace LDSymbolic
             /// <summary>
             /// Groups the markers into clusters by strong pairwise values. It then drops clusters
             /// with fewer than 30 markers, lays the clusters out on one axis with PCoA, and refines
-            /// that layout by annealing. The best layout found ends up in bpos.
+            /// that layout by annealing. The best layout found ends up in bpos and is applied to
+            /// the markers.
             /// </summary>
             public void Arrange(Random rnd)
             {
@@ -192,6 +193,8 @@ namespace LDSymbolic
 
                 // MCMC subgroup
                 int n2 = clus.Count;
+                // With fewer than two clusters there is no layout to find.
+                if (n2 < 2) return;
                 // npair scales the acceptance test, so the temperature acts on the average error
                 // per pair rather than the total. batch is the number of moves tried at each
                 // temperature step.
@@ -326,11 +329,11 @@ namespace LDSymbolic
                              int nocan1 = -1, nocan2 = -1;
                              double np1 = -1, np2 = -1;
                              double f1 = rand.NextDouble();
-                             // m is the integer chain index, so m < 0.6 holds only for chain 0 and
-                             // m < 0.3 holds for that chain too. Chain 0 makes random two-cluster
-                             // placements, and every other chain makes small single-cluster
-                             // shifts.
-                             if (m < 0.6)
+                             // f1 picks the move: below 0.3 two clusters are placed at random,
+                             // below 0.6 two clusters swap places, and otherwise one cluster
+                             // shifts a little. Two-cluster moves need two clusters besides the
+                             // anchor.
+                             if (f1 < 0.6 && n2 > 2)
                              {
                                  // The indices are drawn from 1..n2-1, so cluster 0 is never moved
                                  // and stays as the anchor. The ++ step keeps nocan2 different
@@ -338,7 +341,7 @@ namespace LDSymbolic
                                  nocan1 = rand.Next(n2 - 1) + 1;
                                  nocan2 = rand.Next(n2 - 2) + 1;
                                  if (nocan2 >= nocan1) nocan2++;
-                                 if (m < 0.3)
+                                 if (f1 < 0.3)
                                  {
                                      np1 = rand.NextDouble() * n2;
                                      np2 = rand.NextDouble() * n2;
@@ -456,6 +459,10 @@ namespace LDSymbolic
                         ss2 += (v1 - v2) * (v1 - v2);
                     }
                 }
+                // Each marker of a cluster takes its cluster's best position; the others keep
+                // theirs. ids is then sorted by position.
+                foreach (_idpos p in ids) { int k = getid(clus, p.id); if (k >= 0) p.pos = bpos[k]; }
+                ids = ids.OrderBy(o => o.pos).ToList();
             }
 
             /// <summary>
@@ -499,7 +506,8 @@ namespace LDSymbolic
                     return;
                 int n = ids.Count;
                 double[] pos = new double[n - 1];
-                // pos[0] is never set or moved, so it stays at 0 as the origin.
+                // pos[i] is the offset of ids[i+1] from ids[0], the origin (as in SS). pos[0]
+                // starts at 0.
                 for (int i = 1; i < pos.Length; i++)
                     pos[i] = rnd.NextDouble() * n;
                 double threshold = 0.000001;
@@ -519,11 +527,11 @@ namespace LDSymbolic
                     // non-finite values.
                     H = H.Inverse() * D;
                     double tests = 0;
-                    for (int i = 0; i < pos.Length - 1; i++)
+                    for (int i = 0; i < pos.Length; i++)
                     {
                         tests += Math.Abs(H[i, 0]);
-                        // Only 1% of the Newton step is taken, to damp it. pos[0] is not updated.
-                        pos[i + 1] -= (H[i, 0] * 0.01);
+                        // Only 1% of the Newton step is taken, to damp it.
+                        pos[i] -= (H[i, 0] * 0.01);
                     }
                     // The loop stops when the summed absolute step size falls below 1e-6, or after
                     // 1,000,000 iterations.
@@ -532,6 +540,12 @@ namespace LDSymbolic
                         break;
                     }
                 }
+                // The optimised offsets are written back, members are sorted by position and
+                // rebased so the leftmost sits at 0.
+                ids[0].pos = 0;
+                for (int i = 1; i < ids.Count; i++) { ids[i].pos = pos[i - 1]; }
+                ids = ids.OrderBy(o => o.pos).ToList();
+                for (int i = ids.Count - 1; i >= 0; i--) { ids[i].pos -= ids[0].pos; }
             }
             
             /// <summary>
@@ -607,9 +621,9 @@ namespace LDSymbolic
                 if (g2.ids.Count < locithreshold && this.ids.Count < locithreshold)
                 {
                     this.ids.AddRange(g2.ids);
-                    // This test is > rather than the >= used in the single-marker Add, so a merged
-                    // group of exactly locithreshold is not scattered and not arranged.
-                    if (ids.Count > locithreshold)
+                    // As in the single-marker Add, a merged group that reaches locithreshold is
+                    // scattered and arranged.
+                    if (ids.Count >= locithreshold)
                     {
                         int n = ids.Count;
                         foreach (_idpos p in ids)
@@ -634,10 +648,6 @@ namespace LDSymbolic
                         int g1 = ids.Count, g22 = g2.ids.Count;
                         double[] pos = new double[g1 + g22];
                         
-                        // The loop below writes ids[g1+j] for the appended copies of g2's markers.
-                        // Those entries refer to g2's own _idpos objects, so g2's positions change
-                        // as well.
-                        ids.AddRange(g2.ids);
                         double mmax = ids.Max(o => o.pos);
                         double mmin = ids.Min(o => o.pos);
                         // interval is the average spacing inside this group. A group with a single
@@ -646,6 +656,9 @@ namespace LDSymbolic
                         mmax = Math.Max(0, mmax) + (g22 * interval) * 2;
                         mmin = Math.Min(0, mmin) - (g22 * interval) * 2;
 
+                        // The loop below writes ids[g1+j] for the appended copies of g2's markers.
+                        // Those entries refer to g2's own _idpos objects, so g2's positions change
+                        // as well.
                         ids.AddRange(g2.ids);//Test whether if g2 in g1 or not
 
                         double m3 = 1;
@@ -727,10 +740,10 @@ namespace LDSymbolic
                         pp.Reverse();
                         // The order is reversed and the positions are mirrored, so after the flip
                         // the reversed group ascends from 0.
-                        pp[0].pos *= -1;
-                        for (int i=1;i<pp.Count;i++)
+                        double last = pp[0].pos;
+                        for (int i=0;i<pp.Count;i++)
                         {
-                            pp[i].pos = -pp[i].pos - pp[0].pos;
+                            pp[i].pos = last - pp[i].pos;
                         }
                         double x1 = pp[pp.Count - 1].pos;
                         double y1 = this.ids[this.ids.Count - 1].pos;
@@ -779,10 +792,10 @@ namespace LDSymbolic
                     {
                         var pp = g2.ids.ToList();
                         pp.Reverse();
-                        pp[0].pos *= -1;
-                        for (int i = 1; i < pp.Count; i++)
+                        double last = pp[0].pos;
+                        for (int i = 0; i < pp.Count; i++)
                         {
-                            pp[i].pos = -pp[i].pos - pp[0].pos;
+                            pp[i].pos = last - pp[i].pos;
                         }
                         double y1 = this.ids[this.ids.Count - 1].pos;
                         double x1 = pp[pp.Count - 1].pos;
@@ -810,8 +823,7 @@ namespace LDSymbolic
 
             /// <summary>
             /// Slides a window of up to 6 markers along each list and returns the highest pooled
-            /// f1/f2 over all window pairs. f1 and f2 are not reset between i windows, so they
-            /// carry forward.
+            /// f1/f2 over all window pairs. The sums start afresh for each window of this group.
             /// </summary>
             public double getwr2(List<_idpos> ids2)
             {
@@ -826,6 +838,7 @@ namespace LDSymbolic
                         // get the mean rfi
                         if (j == 0)
                         {
+                            f1 = 0; f2 = 0;
                             for (int i1 = 0; i1 < n2a; i1++)
                             {
                                 for (int i2 = 0; i2 < n2b; i2++)
@@ -840,11 +853,10 @@ namespace LDSymbolic
                             for (int j1 = 0; j1 < n2a; j1++)
                             {
                                 // The ids2 window moves by one: the new column is added and the
-                                // column that leaves is subtracted. The index uses n2a, so it
-                                // matches the window width only when n2a equals n2b.
-                                f1 += Form1.truer2[this.ids[i + j1].id, ids2[j + n2a - 1].id].f1 -
+                                // column that leaves is subtracted.
+                                f1 += Form1.truer2[this.ids[i + j1].id, ids2[j + n2b - 1].id].f1 -
                                        Form1.truer2[this.ids[i + j1].id, ids2[j - 1].id].f1;
-                                f2 += Form1.truer2[this.ids[i + j1].id, ids2[j + n2a - 1].id].f2 -
+                                f2 += Form1.truer2[this.ids[i + j1].id, ids2[j + n2b - 1].id].f2 -
                                        Form1.truer2[this.ids[i + j1].id, ids2[j - 1].id].f2;
                             }
                         }
@@ -858,7 +870,7 @@ namespace LDSymbolic
             }
             /// <summary>
             /// One-dimensional classical PCoA on this group. It double-centres -0.5*d^2, takes the
-            /// eigenvector with the largest |eigenvalue|, rescales it to 0..count and then sorts
+            /// eigenvector with the largest eigenvalue, rescales it to 0..count and then sorts
             /// ids by position.
             /// </summary>
             public void pcoa2()
@@ -926,7 +938,7 @@ namespace LDSymbolic
                 int maxvalue_eigv_i = 0;
                 for (int k1 = 1; k1 < 特征值数目; k1++)
                 {
-                    if (Math.Abs(eigvaluesV[k1].Real) > Math.Abs(eigvaluesV[maxvalue_eigv_i].Real))
+                    if (eigvaluesV[k1].Real > eigvaluesV[maxvalue_eigv_i].Real)
                         maxvalue_eigv_i = k1;
                 }
                 var exval = new double[个体数目];

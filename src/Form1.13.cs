@@ -95,18 +95,18 @@ namespace LDSymbolic
                 var matFFIT = z2 * dismat2 * z2;
 
                 // The input is double-centred with z = I - J/n, so it is symmetric and the
-                // symmetric solver applies; its eigenvalues are read by magnitude below.
+                // symmetric solver applies.
                 MathNet.Numerics.LinearAlgebra.Factorization.Evd<double> evd = matFFIT.Evd(Symmetricity.Symmetric);
                 var e_vectors = evd.EigenVectors;
                 var e_value = evd.EigenValues;
 
                 int M = e_value.Count;
                 int baseEigen = 0;
-                // Picks the eigenvalue largest in absolute value, so a large negative one from a
-                // non-Euclidean distance set can win over the largest positive one.
+                // Picks the largest eigenvalue, the principal coordinate; a negative one from a
+                // non-Euclidean distance set is never taken, however large.
                 for (int i = 1; i < M; i++)
                 {
-                    if (Math.Abs(e_value[i].Real) > Math.Abs(e_value[baseEigen].Real))
+                    if (e_value[i].Real > e_value[baseEigen].Real)
                     {
                         baseEigen = i;
                     }

@@ -107,8 +107,8 @@ namespace LDSymbolic
                             l1 = rnd.Next(L);
                             oldchrom = newchrom = chrom[l1];
                             oldpos = pos[l1];
-                            // Shift is uniform in [-0.5, 0.5). No bound is applied here.
-                            newpos = oldpos + (rnd.NextDouble() - 0.5);
+                            // Shift is uniform in [-0.5, 0.5), kept on the chromosome's 0..CLen.
+                            newpos = Math.Min(Math.Max(oldpos + (rnd.NextDouble() - 0.5), 0), CLen[newchrom]);
                         }
 
                         Parallel.For(0, L, new ParallelOptions { MaxDegreeOfParallelism = nthread }, l2 =>

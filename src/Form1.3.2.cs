@@ -88,6 +88,8 @@ namespace LDSymbolic
                 // Rows j·v through j·v+v-1 belong to individual j. Allele codes must be below tK.
                 for (int i = 0; i < nv; i++)
                     fre[l, g0[i, l]]++;
+                // A locus whose copies all carry one allele is fixed and gives no LD value.
+                isfix[l] = fre[l, g0[0, l]] == nv;
                 Mul(fre, nt, l);
                 int z, j, whi, tmp;
                 for (j = 0; j < n; j++)
@@ -113,6 +115,9 @@ namespace LDSymbolic
             {
                 for (int l2 = l1 + 1; l2 < L; l2++)
                 {
+                    // Pairs with a fixed locus keep r2 and r2d at 0 and add nothing to the pooled
+                    // ratios, since their ptf would be zero.
+                    if (isfix[l1] || isfix[l2]) continue;
                     // Row l1 is scratch space reused for every l2, so it is cleared each time.
                     // Only this iteration touches row l1.
                     Clear(ds, l1); Clear(dd, l1);

@@ -19,9 +19,6 @@ namespace LDSymbolic
             int N = F + M; int vh = v / 2;
             int Nv = N * v;
             int count = 0;
-            // Integer ratio of females to males, used only to pair females with males in mating
-            // system 4.
-            int ff = F / M;
             // Harmonic-mean effective size 4FM/(F+M); with F = M = 20 it is 40. It is only
             // printed, never used in the simulation.
             double b = 4.0 * F * M / (F + M);
@@ -295,10 +292,10 @@ namespace LDSymbolic
                         {
                             int nd11 = rnd.Next(F);
                             int nd1 = nd11;
-                            // Each female nd11 is tied to male F + nd11 / ff. With F = 20 and M =
-                            // 10, ff = 2, so females 0 and 1 share male 20. If F < M, ff is 0 and
-                            // the division throws.
-                            int nd2 = F + nd11 / ff;
+                            // Each female nd11 is tied to male F + nd11 * M / F. With F = 20 and
+                            // M = 10, females 0 and 1 share male 20; with F = 25 and M = 10, each
+                            // male has two or three females.
+                            int nd2 = F + nd11 * M / F;
                             for (int vno = 0; vno < L; vno++)
                             {
                                 GetRandSeq(rnd, ang);

@@ -138,7 +138,7 @@ namespace LDSymbolic
                         {
                             // Each offspring takes vh copies from dad (rows j*v .. j*v+vh-1) and
                             // vh from mum (the next vh rows).
-                            for (int j = 0; j < n; j++)
+                            for (int j = 0; j < ass / v; j++)
                             {
                                 int dad = subrnd.Next(N), mum = subrnd.Next(N);
                                 for (int k = 0; k < L; k++)
@@ -182,7 +182,7 @@ namespace LDSymbolic
                         }
                         if (MatingSystem == 2)//biparental and restricted
                         {
-                            for (int j = 0; j < n; j++)
+                            for (int j = 0; j < ass / v; j++)
                             {
                                 int dad = subrnd.Next(N), mum = subrnd.Next(N - 1);
                                 // Skip trick so that mum is always a different individual from
@@ -220,7 +220,7 @@ namespace LDSymbolic
                         }
                         if (MatingSystem == 3)//biparental with maternal
                         {
-                            for (int j = 0; j < n; j++)
+                            for (int j = 0; j < ass / v; j++)
                             {
                                 // dad always comes from the first F rows and mum from the last M
                                 // rows.
@@ -258,7 +258,7 @@ namespace LDSymbolic
                         }
                         if (MatingSystem == 4)//biparental restricted and maternal
                         {
-                            for (int j = 0; j < n; j++)
+                            for (int j = 0; j < ass / v; j++)
                             {
                                 int didj = subrnd.Next(F), dad = didj;
                                 // Each mum is paired with a fixed block of ff dads. With ff = 2,
@@ -569,6 +569,7 @@ namespace LDSymbolic
                 // The first marker of each chromosome gets the free-reassortment rate. It is never
                 // drawn against, because special resets the strand.
                 rs[index2] = 1.0 - 1.0 / v;
+                truechrom[index2] = i;
                 loc[index2++] = aa[0];
                 for (int j = 1; j < ls2; j++)
                 {
@@ -805,13 +806,14 @@ namespace LDSymbolic
                     {
                         subrnd = new Random(rnd.Next());
                     }
-                    int[] pp = new int[nv];
+                    // Founder alleles run up to N*v-1, which may exceed the sample's n*v.
+                    int[] pp = new int[Math.Max(N, n) * v];
 
                     // Counts how many sampled copies carry each founder allele.
                     for (int j = 0; j < nv; j++)
                         pp[g0[j, i]]++;
                     List<Cluster2> clu = new List<Cluster2>();
-                    for (int j = 0; j < nv; j++)
+                    for (int j = 0; j < pp.Length; j++)
                     {
                         if (pp[j] > 0)
                         {

@@ -163,13 +163,13 @@ namespace LDSymbolic
             int LN = L.Count;
             int[] LA = new int[LN];
             for (int i = 0; i < (LN); i++) { LA[i] = i; }
-            // Sorts indices by |Re| - |Im| of the eigenvalues, largest first, so column 0 is the
-            // leading axis.
+            // Sorts indices by Re - |Im| of the eigenvalues, largest first, so column 0 is the
+            // leading axis and axes of negative eigenvalues come last.
             for (int i = 0; i < (LN); i++)
             {
                 for (int j = (i + 1); j < LN; j++)
                 {
-                    if (Math.Abs(L[LA[i]].Real) - Math.Abs(L[LA[i]].Imaginary) < Math.Abs(L[LA[j]].Real) - Math.Abs(L[LA[j]].Imaginary))
+                    if (L[LA[i]].Real - Math.Abs(L[LA[i]].Imaginary) < L[LA[j]].Real - Math.Abs(L[LA[j]].Imaginary))
                     {
                         int temp = LA[i];
                         LA[i] = LA[j];
@@ -248,7 +248,7 @@ namespace LDSymbolic
                             root.sub = getbranch(nwk, ref root);
                             // maxx stays 0 when all lengths are zero, which would make the
                             // horizontal scale divide by zero.
-                            if (maxx == 0) { return null; }
+                            if (maxx == 0) { pictureGraphics.Dispose(); pic.Dispose(); return null; }
                             // The right margin grows with the longest name. For example, 10
                             // characters at fontsize 12 add 10*12*2.2/3 = 88 pixels.
                             plot(n++, countleaf, cheight, root, pictureGraphics, fontsize, left, (int)(right + maxnamelen*fontsize*2.2/3), linesep, picwidth, header, footer,bold,italic,subname);
@@ -257,15 +257,17 @@ namespace LDSymbolic
                     }
                 }
             }
+            pictureGraphics.Dispose();
             Stream w1 = new MemoryStream();
             // The bitmap goes through a GIF-encoded stream. GDI+ needs that stream to stay open
             // for the life of the returned Image, so it is not disposed here.
             pic.Save(w1, ImageFormat.Gif);
+            pic.Dispose();
             return Image.FromStream(w1);
         }
         static void plot(int n, int nspecies, int cheight, branch root, Graphics tg, int fontsize, int left, int right, int linesep, int picwidth, int header, int footer,bool bold,bool italic,bool subname)
         {
-            Pen p1 = new Pen(new SolidBrush(Color.Black), 2.0f);
+            Pen p1 = new Pen(Brushes.Black, 2.0f);
             // Pixels per unit of branch length, chosen so the deepest tip reaches picwidth-right.
             double rateScaleX = (picwidth - left - right) / maxx, rateScaleY = (double)(fontsize + linesep);
             FontStyle fs1 = FontStyle.Regular;
@@ -285,7 +287,8 @@ namespace LDSymbolic
             }
             tg.DrawLine(p1, new PointF((float)left, (float)header), new PointF((float)(left + rateScaleX * scaleLen), (float)header));
             StringFormat sf = new StringFormat(); sf.Alignment = StringAlignment.Center; sf.LineAlignment = StringAlignment.Near;
-            tg.DrawString(scaleLen.ToString(), new Font("Times New Roman", (float)fontsize), new SolidBrush(Color.Black), new RectangleF((float)(left - 150 + rateScaleX * scaleLen / 2), header + 2, 300, 100), sf);
+            using (Font font = new Font("Times New Roman", (float)fontsize)) { tg.DrawString(scaleLen.ToString(), font, Brushes.Black, new RectangleF((float)(left - 150 + rateScaleX * scaleLen / 2), header + 2, 300, 100), sf); }
+            sf.Dispose(); p1.Dispose();
         }
         static void plotbranch(branch root, Pen p, Graphics tg, double scaleX, double scaleY, float zx, float zy, int fontsize, FontStyle fs,bool subname)
         {
@@ -299,7 +302,8 @@ namespace LDSymbolic
             StringFormat sf = new StringFormat(); sf.Alignment = StringAlignment.Near; sf.LineAlignment = StringAlignment.Center;
             // Only leaves are labelled unless subname is set, in which case internal nodes show
             // their names too.
-            if (subname || root.sub.Length==0) { tg.DrawString(root.name, new Font("Times New Roman", (float)fontsize,fs), new SolidBrush(Color.Black), new RectangleF((float)(zx + 5 + scaleX * (root.x + root.len)), (float)(zy + root.y * scaleY) - 20, 140, 40), sf); }
+            if (subname || root.sub.Length==0) { using (Font font = new Font("Times New Roman", (float)fontsize,fs)) { tg.DrawString(root.name, font, Brushes.Black, new RectangleF((float)(zx + 5 + scaleX * (root.x + root.len)), (float)(zy + root.y * scaleY) - 20, 140, 40), sf); } }
+            sf.Dispose();
             foreach (branch br in root.sub) { plotbranch(br, p, tg, scaleX, scaleY, zx, zy,fontsize,fs,subname); }
         }
         /// <summary>
@@ -396,9 +400,10 @@ namespace LDSymbolic
             double minss = 1.0e300;
             Parallel.For(0, 10000, new ParallelOptions { MaxDegreeOfParallelism = nthread }, kk =>
             {
-                // Each run gets its own Random, seeded from grnd, so the runs do not share
-                // generator state.
-                Random rnd = new Random(grnd.Next());
+                // Each run gets its own Random, seeded from grnd under a lock, so the runs do not
+                // share generator state.
+                Random rnd;
+                lock (this) { rnd = new Random(grnd.Next()); }
                 Cluster[] cls = new Cluster[K];
                 int NN = UU.GetLength(0);
                 List<int> list = new List<int>();
@@ -757,9 +762,9 @@ namespace LDSymbolic
         }
         private string CheckDelta(string a)
         {
-            // Conditions here are split on commas only. CheckTheta and CheckGamma also accept
-            // spaces and "or" as separators.
-            string[] b = a.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            // Conditions here are split on commas and spaces. CheckTheta and CheckGamma also
+            // accept "or" as a separator.
+            string[] b = a.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
             StringBuilder c = new StringBuilder();
             c.Append(ismatch(b, "H_1≡H_2≡H_3≡H_4", 1));
             c.Append(ismatch(b, "H_1≡H_2≍H_3≡H_4", 2));

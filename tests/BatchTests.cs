@@ -69,6 +69,32 @@ namespace LDSymbolic.Tests
             var axes = File.ReadAllLines("t5.txt");
             Assert.Equal(2 * 20, axes.Length);
             Assert.All(axes, l => Assert.Equal(6, l.Split(new[] { '\t' }, System.StringSplitOptions.RemoveEmptyEntries).Length));
+            using (var w = new Window())
+            {
+                // A sample of 50 from 200 parents, on two chromosomes of 10 markers.
+                w.Call("Simulation5", 1, 1, 2, 10.0, 200, 50, 1.0, 2, 2, "t5c", 2);
+                Assert.Equal(Enumerable.Repeat(0, 10).Concat(Enumerable.Repeat(1, 10)), Form1.truechrom);
+                Assert.Equal(2 * 190, File.ReadAllLines("distt5c.txt").Length);
+            }
+        }
+
+        [Fact]
+        public void S5LdLeavesOutAFixedLocus()
+        {
+            using (var w = new Window())
+            {
+                // Four individuals of two copies: locus 0 is fixed, loci 1 and 2 are the same.
+                int[,] g0 = new int[8, 3];
+                int[] copies = { 0, 0, 0, 1, 1, 1, 1, 0 };
+                for (int i = 0; i < 8; i++) { g0[i, 1] = g0[i, 2] = copies[i]; }
+                var r2 = new Form1._r2[3, 3];
+                var r2d = new Form1._r2[3, 3];
+                var args = new object[] { 2, g0, 4, 2, r2, r2d, new bool[3], 0.0, 0.0, 2, new System.Random(1), new double[1] };
+                w.Call("Getr2_s5", args);
+                Assert.Equal(new[] { true, false, false }, (bool[])args[6]);
+                Assert.Equal(new double[] { 0, 0, 1 }, new[] { r2[0, 1].val, r2[0, 2].val, r2[1, 2].val });
+                Assert.Equal(new[] { 1.0, 1.0 }, new[] { (double)args[7], (double)args[8] });
+            }
         }
     }
 }

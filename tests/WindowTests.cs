@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Windows.Forms;
 using MathNet.Numerics.LinearAlgebra;
 using Xunit;
 
@@ -20,8 +21,11 @@ namespace LDSymbolic.Tests
                 // the H_1≍H_3～H_2 half of pattern 7 do not place them so.
                 w.Set("textBox1", "1≍3");
                 Assert.Equal("2 1/2\r\n3 1/1\r\n4 1/1\r\n7 1/2\r\n", w.Click("toolStripButton2"));
-                w.Set("textBox1", "1～2,3～4");
-                Assert.Equal("11 2/2\r\n12 4/4\r\n14 4/4\r\n16 2/2\r\n18 4/4\r\n20 1/1\r\n", w.Click("toolStripButton1"));
+                foreach (var text in new[] { "1～2,3～4", "1～2, 3～4" })
+                {
+                    w.Set("textBox1", text);
+                    Assert.Equal("11 2/2\r\n12 4/4\r\n14 4/4\r\n16 2/2\r\n18 4/4\r\n20 1/1\r\n", w.Click("toolStripButton1"));
+                }
                 // No condition rules a pattern out.
                 w.Set("textBox1", "");
                 Assert.Equal("1 1/1\r\n2 1/1\r\n3 1/1\r\n", w.Click("toolStripButton3"));
@@ -48,6 +52,11 @@ namespace LDSymbolic.Tests
                 Assert.All(rows, r => Assert.InRange(r[1], 1E-4, 0.5));
                 Assert.True(rows.Last()[1] > rows.First()[1]);
                 Assert.All(rows, r => Assert.True(r[3] > r[1]));
+                // DH with 25 females and 10 males: each male takes two or three females.
+                w.Set("toolStripTextBox1", "25");
+                w.Set("toolStripTextBox3", "10");
+                ((ToolStripComboBox)w.Item("toolStripComboBox1")).SelectedIndex = 4;
+                Assert.Equal(new double[] { 2, 4, 6, 8, 10 }, Table(w.Click("toolStripButton4"), 5).Select(r => r[0]));
             }
         }
 
