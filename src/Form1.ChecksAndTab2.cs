@@ -1,10 +1,5 @@
 using System;
-using System.IO.Ports;
 using System.Windows.Forms;
-using System.Net.Sockets;
-using MathNet.Numerics.IntegralTransforms;
-using MathNet.Numerics.LinearAlgebra;
-using System.Resources;
 
 namespace LDSymbolic
 {

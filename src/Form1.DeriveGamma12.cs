@@ -1,7 +1,5 @@
-using System.Diagnostics.Contracts;
 using System.Text;
 using System.Windows.Forms;
-using MathNet.Numerics.LinearAlgebra.Double;
 
 namespace LDSymbolic
 {

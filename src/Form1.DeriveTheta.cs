@@ -1,8 +1,6 @@
-using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
-using MathNet.Numerics;
 
 namespace LDSymbolic
 {

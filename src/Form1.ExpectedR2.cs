@@ -2,12 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using MathNet.Numerics.LinearAlgebra;
-using MathNet.Numerics.LinearAlgebra.Double;
-using System.Numerics;
-using System.Security;
-using System.Security.Policy;
-using System.IO.Ports;
-using static System.Net.Mime.MediaTypeNames;
 namespace LDSymbolic
 {
     public partial class Form1 : Form

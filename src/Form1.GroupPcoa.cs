@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using System.Security.Cryptography;
-using System.Media;
 using MathNet.Numerics.LinearAlgebra;
-using System.Numerics;
-using MathNet.Numerics;
 
 namespace LDSymbolic
 {

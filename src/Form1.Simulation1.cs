@@ -7,7 +7,7 @@ using System.IO;
 using System.Threading.Tasks;
 namespace LDSymbolic
 {
-    public partial class Form1 : System.Windows.Forms.Form
+    public partial class Form1 : Form
     {
 
         private void Simulation1(int F, int M, int v, int nrep, double c, int MatingSystem, int ng, int nthread, int L, bool calc_double, int type, int sep, int id)

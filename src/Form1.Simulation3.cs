@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
-using System.Numerics;
 using System.Text;
 using System.Windows.Forms;
 
