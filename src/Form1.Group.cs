@@ -875,16 +875,16 @@ namespace LDSymbolic
             public void pcoa2()
             {
                 int n_components = 1;
-                int 个体数目 = this.ids.Count;
+                int n = this.ids.Count;
 
-                double[,] 距离法 = new double[个体数目, 个体数目];
-                double[,] 标记方法 = new double[个体数目, 个体数目];
+                double[,] dismat = new double[n, n];
+                double[,] z = new double[n, n];
                             
 
                 double maxitem = 0;
-                for (int i=0;i<个体数目;i++)
+                for (int i=0;i<n;i++)
                 {
-                    for (int j=0;j<个体数目;j++)
+                    for (int j=0;j<n;j++)
                     {
                         if (Form1.truer2[ids[i].id,ids[j].id].val>maxitem)
                         {
@@ -893,79 +893,78 @@ namespace LDSymbolic
                     }
                 }
 
-                for (var ij = 0; ij < 个体数目; ij++)
+                for (var ij = 0; ij < n; ij++)
                 {
-                    for (var jk = 0; jk < 个体数目; jk++)
+                    for (var jk = 0; jk < n; jk++)
                     {
                         
                         if (ij == jk)
                             continue;
                         else
-                            距离法[ij, jk] = 标记方法[ij, jk] = Math.Max(maxitem - Form1.truer2[ids[ij].id, ids[jk].id].val, 0.01);
+                            dismat[ij, jk] = z[ij, jk] = Math.Max(maxitem - Form1.truer2[ids[ij].id, ids[jk].id].val, 0.01);
                     }
                 }
-                double yuzhi = 100;
-                for (int i=0;i<个体数目;i++)
+                double mind = 100;
+                for (int i=0;i<n;i++)
                 {
-                    for (int j=i+1;j<个体数目;j++)
+                    for (int j=i+1;j<n;j++)
                     {
-                        if (yuzhi > 距离法[i, j])
-                            yuzhi = 距离法[i, j];
+                        if (mind > dismat[i, j])
+                            mind = dismat[i, j];
                     }
                 }
-                for (var h = 0; h < 个体数目; h++)
+                for (var h = 0; h < n; h++)
                 {
-                    for (var hh = 0; hh < 个体数目; hh++)
+                    for (var hh = 0; hh < n; hh++)
                     {
                         // This builds the centring matrix I - (1/n)J. Pre- and post-multiplying by
                         // it gives B = J*(-0.5 d^2)*J.
-                        标记方法[h, hh] = -1 / (double)个体数目;
-                        距离法[h, hh] = -0.5 * Math.Pow(距离法[h, hh], 2);
+                        z[h, hh] = -1 / (double)n;
+                        dismat[h, hh] = -0.5 * Math.Pow(dismat[h, hh], 2);
                     }
-                    标记方法[h, h] += 1;
+                    z[h, h] += 1;
                 }
-                var 距离方法 = Matrix<double>.Build;
+                var ma = Matrix<double>.Build;
                 
-                var 标记向量 = 距离方法.DenseOfArray(距离法);
-                var 距离向量 = 距离方法.DenseOfArray(标记方法);
-                var A = 距离向量 * 标记向量;
-                A = A * 距离向量;
+                var dismat2 = ma.DenseOfArray(dismat);
+                var z2 = ma.DenseOfArray(z);
+                var A = z2 * dismat2;
+                A = A * z2;
                 var EvdValue = A.Evd(Symmetricity.Symmetric);
                 var projectedEigvectorsM = EvdValue.EigenVectors;
                 var eigvaluesV = EvdValue.EigenValues;
-                int 特征值数目 = eigvaluesV.Count;
+                int M = eigvaluesV.Count;
                 int maxvalue_eigv_i = 0;
-                for (int k1 = 1; k1 < 特征值数目; k1++)
+                for (int k1 = 1; k1 < M; k1++)
                 {
                     if (eigvaluesV[k1].Real > eigvaluesV[maxvalue_eigv_i].Real)
                         maxvalue_eigv_i = k1;
                 }
-                var exval = new double[个体数目];
-                var 进行排序 = new double[n_components];
-                var 特征值 = new double[n_components];
-                if (个体数目 > 0)
+                var exval = new double[n];
+                var scale = new double[n_components];
+                if (n > 0)
                 {
                     for (int jka = 0; jka < n_components; jka++)
                     {
                         // The sign is fixed by the first marker's component, so repeated runs do
                         // not flip the axis.
-                        特征值[jka] = Math.Sqrt(Math.Abs(eigvaluesV[maxvalue_eigv_i].Real)) * (projectedEigvectorsM[0, maxvalue_eigv_i] >= 0 ? 1 : -1);
+                        scale[jka] = Math.Sqrt(Math.Abs(eigvaluesV[maxvalue_eigv_i].Real)) * (projectedEigvectorsM[0, maxvalue_eigv_i] >= 0 ? 1 : -1);
                     }
                 }
-                for (int j = 0; j < 个体数目; j++)
+                for (int j = 0; j < n; j++)
                 {
                     for (int l = 0; l < n_components; l++)
                     {
-                        exval[j] = projectedEigvectorsM[j, maxvalue_eigv_i] * 特征值[l];
+                        exval[j] = projectedEigvectorsM[j, maxvalue_eigv_i] * scale[l];
                     }
                 }
                             
                 double maxs = exval.Max(), mins = exval.Min();
-                for (int j=0;j<个体数目;j++)
+                for (int j=0;j<n;j++)
                 {
                     // All coordinates equal, as with a single marker, gives 0/0 and a NaN
                     // position.
-                    ids[j].pos = (exval[j] - mins) / (maxs - mins) * 个体数目;
+                    ids[j].pos = (exval[j] - mins) / (maxs - mins) * n;
                 }
                 ids = ids.OrderBy(o => o.pos).ToList();
             }

@@ -107,9 +107,9 @@ namespace LDSymbolic
                         baseEigen = i;
                     }
                 }
-                double[] sqareroot = new double[n];
+                double[] coord = new double[n];
 
-                double[] sqareroott = new double[p];
+                double[] scale = new double[p];
                 if (n > 0)
                 {
                     for (int i = 0; i < p; i++)
@@ -117,24 +117,24 @@ namespace LDSymbolic
                         // The sign of the first group's eigenvector entry is folded in so that
                         // group always gets a non-negative coordinate, which pins an orientation
                         // the solver leaves arbitrary.
-                        sqareroott[i] = Math.Sqrt(Math.Abs(e_value[baseEigen].Real)) * (e_vectors[0, baseEigen] >= 0 ? 1 : -1);
+                        scale[i] = Math.Sqrt(Math.Abs(e_value[baseEigen].Real)) * (e_vectors[0, baseEigen] >= 0 ? 1 : -1);
                     }
                 }
                 for (int i = 0; i < n; i++)
                     for (int j = 0; j < p; j++)
                     {
-                        sqareroot[i] = e_vectors[i, baseEigen] * sqareroott[j];
+                        coord[i] = e_vectors[i, baseEigen] * scale[j];
                     }
 
-                double posmax = sqareroot.Max();
-                double posmin = sqareroot.Min();
+                double posmax = coord.Max();
+                double posmin = coord.Min();
 
                 // Rescales coordinates to [0, 2n]; for n = 4, the lowest group gets 0 and the
                 // highest 8. With one group, or all coordinates equal, posmax - posmin is 0 and
                 // the result is NaN.
                 for (int i = 0; i < n; i++)
                 {
-                    pos[i] = (sqareroot[i] - posmin)
+                    pos[i] = (coord[i] - posmin)
                         / (posmax - posmin) * n * 2.0f;
                 }
 

@@ -373,7 +373,7 @@ namespace LDSymbolic
                 if (calc_double)
                 {
 
-                    nonideneity(g00, N, v, ref Theta1x, ref Theta2x, ref Gamma1x,
+                    nonidentity(g00, N, v, ref Theta1x, ref Theta2x, ref Gamma1x,
                         ref Gamma2x, ref Gamma3x, ref Gamma4x, ref Delta1x, ref Delta2x, ref Delta3x, ref Delta4x, ref Delta5x,
                         ref Delta6x, ref Delta7x);
 
@@ -546,7 +546,7 @@ namespace LDSymbolic
        ref double r23, ref double r2d3, ref double r24, ref double r2d4, ref double r2d4A, ref double r2d4B)
         {
             int LL = g00.GetLength(1) / 2;
-            int Coun = n * v;
+            int Nv = n * v;
             int nn = 0;
             r2d4 = r24 = r2d3 = r23 = r2d2 = r22 = r2d1 = r21 = 0;
             double r2d44 = 0, r2d44A = 0, r2d44B = 0, r2d44C = 0;
@@ -558,7 +558,7 @@ namespace LDSymbolic
                 Dictionary<int, double> d4 = new Dictionary<int, double>();
                 Dictionary<int, double> d5 = new Dictionary<int, double>();
                 Dictionary<int, double> d6 = new Dictionary<int, double>();
-                for (int i1 = 0; i1 < Coun; i1++)
+                for (int i1 = 0; i1 < Nv; i1++)
                 {
                     int i11j11 = g00[i1, L1 + L1];
                     int i12j12 = g00[i1, L1 + L1 + 1];
@@ -585,7 +585,7 @@ namespace LDSymbolic
                             {
                                 // Counts, for each ordered pair of distinct copies in one
                                 // individual, the haplotype across copies and identity at each
-                                // locus; each total is Coun*(v-1) and is normalised below.
+                                // locus; each total is Nv*(v-1) and is normalised below.
                                 if (j2 != i1)
                                 {
                                     int j11 = g00[i2 * v + j2, L1 + L1];
@@ -605,19 +605,19 @@ namespace LDSymbolic
                         }
                     }
                     var l1 = d4.Keys.ToList();
-                    foreach (int l22 in l1) d4[l22] /= Coun;
+                    foreach (int l22 in l1) d4[l22] /= Nv;
                     var l2 = d5.Keys.ToList();
-                    // Dividing by Coun * (v - 1) turns counts into frequencies over ordered pairs
+                    // Dividing by Nv * (v - 1) turns counts into frequencies over ordered pairs
                     // of distinct copies. With v = 1 this is a division by zero.
-                    foreach (int l22 in l2) d5[l22] /= Coun * (v - 1);
+                    foreach (int l22 in l2) d5[l22] /= Nv * (v - 1);
                     var l3 = d1.Keys.ToList();
-                    foreach (int l22 in l3) d1[l22] /= Coun;
+                    foreach (int l22 in l3) d1[l22] /= Nv;
                     var l4 = d2.Keys.ToList();
-                    foreach (int l22 in l4) d2[l22] /= Coun;
+                    foreach (int l22 in l4) d2[l22] /= Nv;
                     var l5 = d3.Keys.ToList();
-                    foreach (int l22 in l5) d3[l22] /= Coun * (v - 1);
+                    foreach (int l22 in l5) d3[l22] /= Nv * (v - 1);
                     var l6 = d6.Keys.ToList();
-                    foreach (int l22 in l6) d6[l22] /= Coun * (v - 1);
+                    foreach (int l22 in l6) d6[l22] /= Nv * (v - 1);
                     double w1 = 0, w2 = 0, w3 = 0, w4 = 0, w5 = 0, w6 = 0, w7 = 0, w8 = 0;
                     foreach (int p1 in d1.Keys)
                     {
@@ -698,7 +698,7 @@ namespace LDSymbolic
         /// others apart, Delta4 H1≍H2 or H3≍H4 and the others apart, Delta5 all apart, Delta6 all
         /// in one, Delta7 three in one. A configuration that v or N rules out gives NaN.
         /// </summary>
-        private void nonideneity(int[,] g, int N, int v, ref double Theta1, ref double Theta2, ref double Gamma1,
+        private void nonidentity(int[,] g, int N, int v, ref double Theta1, ref double Theta2, ref double Gamma1,
             ref double Gamma2, ref double Gamma3, ref double Gamma4, ref double Delta1, ref double Delta2, ref double Delta3,
             ref double Delta4, ref double Delta5, ref double Delta6, ref double Delta7)
         {

@@ -657,9 +657,9 @@ namespace LDSymbolic
 
                     // The buffers are swapped so that after the loop G0 holds the newest
                     // generation.
-                    int[,] ttttttttttttttt = G1;
+                    int[,] temp = G1;
                     G1 = G0;
-                    G0 = ttttttttttttttt;
+                    G0 = temp;
                 }
 
                 Getr2_s3(G0, interval, v, ff, MatingSystem, Ne,R2,LperC,K,C,rho);
@@ -965,9 +965,9 @@ namespace LDSymbolic
                     }
 
 
-                    int[,] ttttttttttttttt = G1;
+                    int[,] temp = G1;
                     G1 = G0;
-                    G0 = ttttttttttttttt;
+                    G0 = temp;
                 }
                 
                 int nloc = 0;

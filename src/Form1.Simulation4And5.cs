@@ -363,13 +363,13 @@ namespace LDSymbolic
         private void toolStripButton13_Click(object sender, EventArgs e)
         {
             ARGS = new string[] { "s4", textBox1.Text };
-            int id = 0, glodiv = 0;
-            // A two-character box value such as "03" means run shard 0 of 3. The local glodiv is
-            // the shard index and Form1.glodiv is the shard count.
+            int id = 0, share = 0;
+            // A two-character box value such as "03" means run shard 0 of 3. share is the shard
+            // index and glodiv is the shard count.
             if (textBox1.Text.Length == 2)
             {
-                glodiv = int.Parse(textBox1.Text[0].ToString());
-                Form1.glodiv = int.Parse(textBox1.Text[1].ToString());
+                share = int.Parse(textBox1.Text[0].ToString());
+                glodiv = int.Parse(textBox1.Text[1].ToString());
             }
             int[] size1 = { 10, 12, 14, 16, 20, 26, 34, 50, 100 };
             int[] size2 = { 10, 12, 14, 16, 20, 26, 34, 50, 100 };
@@ -388,19 +388,19 @@ namespace LDSymbolic
                                 // Round-robin split of the parameter grid between shards. id also
                                 // makes up the file name 40000 + id, so skipped runs keep stable
                                 // names.
-                                if (id++ % Form1.glodiv != glodiv) continue;
+                                if (id++ % glodiv != share) continue;
 
                                 switch (mt)
                                 {
                                     // Threads are split evenly across shards: processor count
                                     // times 2, divided by the number of shards.
-                                    case 0: Simulation4(0, 1, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 40000 + id); break;
-                                    case 1: Simulation4(1, 1, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 40000 + id); break;
-                                    case 2: Simulation4(2, 1, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 40000 + id); break;
-                                    case 3: Simulation4(3, 2, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 40000 + id); break;
-                                    case 4: Simulation4(3, 5, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 40000 + id); break;
-                                    case 5: Simulation4(4, 2, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 40000 + id); break;
-                                    case 6: Simulation4(4, 5, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 40000 + id); break;
+                                    case 0: Simulation4(0, 1, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / glodiv, 40000 + id); break;
+                                    case 1: Simulation4(1, 1, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / glodiv, 40000 + id); break;
+                                    case 2: Simulation4(2, 1, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / glodiv, 40000 + id); break;
+                                    case 3: Simulation4(3, 2, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / glodiv, 40000 + id); break;
+                                    case 4: Simulation4(3, 5, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / glodiv, 40000 + id); break;
+                                    case 5: Simulation4(4, 2, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / glodiv, 40000 + id); break;
+                                    case 6: Simulation4(4, 5, v, c, size1[ns1], size2[ns2], Environment.ProcessorCount * 4 / 2 / glodiv, 40000 + id); break;
                                     default: break;
                                 }
                             }

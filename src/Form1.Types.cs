@@ -986,8 +986,8 @@ namespace LDSymbolic
                 //====================
                 //Set Init points
                 //====================
-                int InitArrage = 4;
-                switch (InitArrage)
+                int InitArrange = 4;
+                switch (InitArrange)
                 {//set init point
                     case 1://gene based
                         for (int i = 0; i <= n; i++)

@@ -531,11 +531,11 @@ namespace LDSymbolic
             return Math.Log(2.5066282746310007D * a / x) - (x + 5.5D - (x + 0.5D) * Math.Log(x + 5.5D));
         }
         /// <summary>
-        /// Despite the name, this is the log density of a beta distribution whose alpha and beta
+        /// Log density of a beta distribution whose alpha and beta
         /// are fitted to mean and var by the method of moments. For example, mean 0.5 and var 0.05
         /// give alpha = beta = 2. mean must lie strictly between 0 and 1, or the loop never ends.
         /// </summary>
-        public double GammaPDFLn(double mean, double var, double x)
+        public double BetaPDFLn(double mean, double var, double x)
         {
             double alpha = 0; double beta = 0;
             while (true)
