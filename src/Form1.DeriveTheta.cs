@@ -80,7 +80,7 @@ namespace LDSymbolic
                                 // into Theta_1, while v2 moves the x indicator instead and goes
                                 // into Theta_2. Column 2 of the two tables holds these mirror
                                 // forms.
-                                Term v1 = new Term(1, (int)N - 1, "cd", 
+                                Term v1 = new Term(1, N - 1, "cd", 
                                     string.Concat("x", a, u), 
                                     string.Concat("y", a, x), 
                                     string.Concat("x", b, v), 
@@ -89,7 +89,7 @@ namespace LDSymbolic
                                 if (v1.symbols.Count > 4)
                                     T123_Theta_1[cTypes, 2].AddTerm(v1);
 
-                                Term v2 = new Term(1, (int)N - 1, "cd", 
+                                Term v2 = new Term(1, N - 1, "cd", 
                                     string.Concat("x", a, x),
                                     string.Concat("y", a, u), 
                                     string.Concat("x", b, v), 
@@ -105,7 +105,7 @@ namespace LDSymbolic
                             for (int y = 1; y <= N; y++){
                                 if (y == v)
                                     continue;
-                                Term v3 = new Term(1, (int)N - 1, "cd", 
+                                Term v3 = new Term(1, N - 1, "cd", 
                                     string.Concat("x", a, u),
                                     string.Concat("y", a, u), 
                                     string.Concat("x", b, v),
@@ -113,7 +113,7 @@ namespace LDSymbolic
                                 if (v3.symbols.Count > 4)
                                     T123_Theta_1[cTypes, 3].AddTerm(v3);
 
-                                Term v4 = new Term(1, (int)N - 1, "cd",
+                                Term v4 = new Term(1, N - 1, "cd",
                                     string.Concat("x", a, u),
                                     string.Concat("y", a, u),
                                     string.Concat("x", b, y), 
@@ -131,7 +131,7 @@ namespace LDSymbolic
                                 for (int y = 1; y <= N; y++){
                                     if (y == v)
                                         continue;
-                                    Term v5 = new Term(1, ((int)N - 1) * ((int)N - 1), "c2", 
+                                    Term v5 = new Term(1, (N - 1) * (N - 1), "c2", 
                                         string.Concat("x", a, u), 
                                         string.Concat("y", a, x), 
                                         string.Concat("x", b, v), 
@@ -139,7 +139,7 @@ namespace LDSymbolic
                                     if (v5.symbols.Count > 4)
                                         T123_Theta_1[cTypes, 4].AddTerm(v5);
 
-                                    Term v6 = new Term(1, ((int)N - 1) * ((int)N - 1), "c2",
+                                    Term v6 = new Term(1, (N - 1) * (N - 1), "c2",
                                         string.Concat("x", a, x),
                                         string.Concat("y", a, u),
                                         string.Concat("x", b, y), 

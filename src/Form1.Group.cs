@@ -519,7 +519,7 @@ namespace LDSymbolic
                 {
                     double r2 = Hessian(pos, mH, mG);
                     sb.AppendLine(r2.ToString());
-                    var m = MathNet.Numerics.LinearAlgebra.Matrix<double>.Build;
+                    var m = Matrix<double>.Build;
                     var H = m.DenseOfArray(mH);
                     var D = m.DenseOfArray(mG);
                     // This is a Newton step H^-1 * G. A singular H makes Inverse fail or return

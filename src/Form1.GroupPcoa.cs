@@ -85,7 +85,7 @@ namespace LDSymbolic
                     z[i, i] += 1;
                 }
 
-                var ma = MathNet.Numerics.LinearAlgebra.Double.Matrix.Build;
+                var ma = Matrix<double>.Build;
                 Matrix<double> dismat2 = ma.DenseOfArray(dismat);
                 Matrix<double> z2 = ma.DenseOfArray(z);
                 var matFFIT = z2 * dismat2 * z2;
@@ -251,23 +251,23 @@ namespace LDSymbolic
                     double sum = 0;
                     for (int r = 0; r < a.dem; r++)
                         sum += (real[r] - a.real[r]) * (real[r] - a.real[r]);
-                    return System.Math.Sqrt(sum);
+                    return Math.Sqrt(sum);
                 }
                 /// <summary>
                 /// Expects an array of dem + 1 points and compares the first with the last by
                 /// Euclidean distance. With the default eps of 0 it always returns false.
                 /// </summary>
-                public static bool isbreak(Form1.group.POINT4[] xx, double eps = 0)
+                public static bool isbreak(POINT4[] xx, double eps = 0)
                 {
                     return xx[0].distance(xx[xx[0].dem]) < eps;
                 }
                 /// <summary>
                 /// Sorts all dem + 1 entries so li descends from xx[0].
                 /// </summary>
-                public static void order(Form1.group.POINT4[] xx)
+                public static void order(POINT4[] xx)
                 {
                     int n = xx[0].dem;
-                    Form1.group.POINT4 u = null;  //局部变量，保存临时数据
+                    POINT4 u = null;  //局部变量，保存临时数据
                     int i, j;
                     for (i = 0; i <= n; i++)
                         for (j = i + 1; j <= n; j++)

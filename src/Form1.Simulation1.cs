@@ -512,25 +512,25 @@ namespace LDSymbolic
                 if (textBox1.Text.Length == 2)
                 {
                     md = int.Parse(textBox1.Text[0] + "");
-                    Form1.glodiv = int.Parse(textBox1.Text[1] + "");
+                    glodiv = int.Parse(textBox1.Text[1] + "");
                 }
                 int ms = 1;
                 int F = 20,
                     M = 20;
                 if (md == 0)
                     Simulation1(F, M, 2, nr, 0.1, ms, 250,
-                  System.Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 200, false, 4, 5, 1001);
+                  Environment.ProcessorCount * 4 / 2 / glodiv, 200, false, 4, 5, 1001);
                 // Doubling the population halves nr, and doubling v quarters it, so each variant
                 // costs about the same.
                 if (md == 1)
                     Simulation1(F * 2, M * 2, 2, nr / 2, 0.1, ms, 250,
-                  System.Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 200, false, 4, 5, 1002);
+                  Environment.ProcessorCount * 4 / 2 / glodiv, 200, false, 4, 5, 1002);
                 if (md == 2)
                     Simulation1(F, M, 4, nr / 4, 0.1, ms, 250,
-                  System.Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 200, false, 4, 5, 1005);
+                  Environment.ProcessorCount * 4 / 2 / glodiv, 200, false, 4, 5, 1005);
                 if (md == 3)
                     Simulation1(F * 2, M * 2, 4, nr / 8, 0.1, ms, 250,
-                  System.Environment.ProcessorCount * 4 / 2 / Form1.glodiv, 200, false, 4, 5, 1006);
+                  Environment.ProcessorCount * 4 / 2 / glodiv, 200, false, 4, 5, 1006);
             }
         }
 
@@ -637,7 +637,6 @@ namespace LDSymbolic
                             // within individuals.
                             double Dzv = Dx + (v - 1) * Dz;
                             double Ddxt = (Pi * Qi + (v - 1) * ((d3.ContainsKey(p1) ? d3[p1] : 0) - d1[p1] * d1[p1])) * (Pj * Qj + (v - 1) * ((d6.ContainsKey(p2) ? d6[p2] : 0) - d2[p2] * d2[p2]));
-                            double Ddzt = 0;
                             double Dx2 = Dx * Dx; double Dzv2 = Dzv * Dzv;
                             w1 += Dx2 / dy;
                             w2 += Dzv2 / Ddxt;

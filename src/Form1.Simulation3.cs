@@ -81,7 +81,7 @@ namespace LDSymbolic
                     // Thread count is ProcessorCount*2 divided among glodiv processes, and it must
                     // stay ≥1.
                     if (IGT++%glodiv==ID)
-                        Simulation1(C, L, i, ARR, 0.1, G, 50, System.Environment.ProcessorCount * 4 / 2/glodiv,I2, false, 4, 2, IGT);
+                        Simulation1(C, L, i, ARR, 0.1, G, 50, Environment.ProcessorCount * 4 / 2/glodiv,I2, false, 4, 2, IGT);
                 }
             }
         }
@@ -110,7 +110,6 @@ namespace LDSymbolic
         {
             int L = g0.GetLength(1);
             int nloc = R2.GetLength(0);
-            int ngen0 = L / nloc / C;
             int ncp = R2.GetLength(1);
             int K2 = K * K;
             double[,][] gm = new double[L, ncp][];
@@ -680,7 +679,7 @@ namespace LDSymbolic
             {
                 if (!Directory.Exists("simulation"))
                     Directory.CreateDirectory("simulation");
-                System.IO.File.WriteAllText(@"simulation\" + id + ".txt", res.ToString());
+                File.WriteAllText(@"simulation\" + id + ".txt", res.ToString());
             }
             else
             {
@@ -1027,7 +1026,7 @@ namespace LDSymbolic
             {
                 if (!Directory.Exists("simulation"))
                     Directory.CreateDirectory("simulation");
-                System.IO.File.WriteAllText(@"simulation\" + id + ".txt", res.ToString());
+                File.WriteAllText(@"simulation\" + id + ".txt", res.ToString());
                 textBox2.Text = v + " " + (Nloc / nrep);
             }
             else
@@ -1062,25 +1061,25 @@ namespace LDSymbolic
                             switch (m)
                             {
                                 case 0:
-                                    Simulation3(200.0, 1, i, ARR, 0, System.Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
+                                    Simulation3(200.0, 1, i, ARR, 0, Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
                                     break;
                                 case 1:
-                                    Simulation3(200.0, 1, i, ARR, 1, System.Environment.ProcessorCount * 5 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 200 : 40, 2,10);
+                                    Simulation3(200.0, 1, i, ARR, 1, Environment.ProcessorCount * 5 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 200 : 40, 2,10);
                                     break;
                                 case 2:
-                                    Simulation3(200.0, 1, i, ARR, 2, System.Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
+                                    Simulation3(200.0, 1, i, ARR, 2, Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
                                     break;
                                 case 3:
-                                    Simulation3(200.0, 2, i, ARR, 3, System.Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
+                                    Simulation3(200.0, 2, i, ARR, 3, Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
                                     break;
                                 case 4:
-                                    Simulation3(200.0, 5, i, ARR, 3, System.Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
+                                    Simulation3(200.0, 5, i, ARR, 3, Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
                                     break;
                                 case 5:
-                                    Simulation3(200.0, 2, i, ARR, 4, System.Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
+                                    Simulation3(200.0, 2, i, ARR, 4, Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
                                     break;
                                 case 6:
-                                    Simulation3(200.0, 5, i, ARR, 4, System.Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
+                                    Simulation3(200.0, 5, i, ARR, 4, Environment.ProcessorCount * 4 / 2 / glodiv, j, 2000 + IGT, j == 2 ? 400 : 40, 2,10);
                                     break;
                             }
                         }

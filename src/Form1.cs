@@ -126,8 +126,8 @@ namespace LDSymbolic
         /// </summary>
         public static double[,] pcoa(double[,] dist, int maxp)
         {
-            double[,] A = Form1.Clone(dist);
-            double[,] B = Form1.Clone(dist);
+            double[,] A = Clone(dist);
+            double[,] B = Clone(dist);
             int N = dist.GetLength(0);// i=row num=the number of vectors, j=clm= length of a vector
             double mind = 100.0;
             for (int i = 0; i < N; i++)
@@ -149,12 +149,12 @@ namespace LDSymbolic
                 }
                 B[i, i] += 1.0;
             }
-            MathNet.Numerics.LinearAlgebra.Matrix<double> Ma = Matrix<double>.Build.DenseOfArray(A);
-            MathNet.Numerics.LinearAlgebra.Matrix<double> Mb = Matrix<double>.Build.DenseOfArray(B);
+            Matrix<double> Ma = Matrix<double>.Build.DenseOfArray(A);
+            Matrix<double> Mb = Matrix<double>.Build.DenseOfArray(B);
             Ma = Mb * Ma * Mb;
-            var evd = Ma.Evd(MathNet.Numerics.LinearAlgebra.Symmetricity.Symmetric);
-            MathNet.Numerics.LinearAlgebra.Matrix<double> M = evd.EigenVectors;
-            MathNet.Numerics.LinearAlgebra.Vector<System.Numerics.Complex> L = evd.EigenValues;
+            var evd = Ma.Evd(Symmetricity.Symmetric);
+            Matrix<double> M = evd.EigenVectors;
+            Vector<System.Numerics.Complex> L = evd.EigenValues;
             int LN = L.Count;
             int[] LA = new int[LN];
             for (int i = 0; i < (LN); i++) { LA[i] = i; }
@@ -264,7 +264,7 @@ namespace LDSymbolic
         {
             Pen p1 = new Pen(Brushes.Black, 2.0f);
             // Pixels per unit of branch length, chosen so the deepest tip reaches picwidth-right.
-            double rateScaleX = (picwidth - left - right) / maxx, rateScaleY = (double)(fontsize + linesep);
+            double rateScaleX = (picwidth - left - right) / maxx, rateScaleY = fontsize + linesep;
             FontStyle fs1 = FontStyle.Regular;
             if (bold) { fs1 = fs1 | FontStyle.Bold; }
             if (italic) { fs1 = fs1 | FontStyle.Italic; }
@@ -280,9 +280,9 @@ namespace LDSymbolic
             {
                 while (test < 20) { test *= 10; scaleLen *= 10; }
             }
-            tg.DrawLine(p1, new PointF((float)left, (float)header), new PointF((float)(left + rateScaleX * scaleLen), (float)header));
+            tg.DrawLine(p1, new PointF(left, header), new PointF((float)(left + rateScaleX * scaleLen), header));
             StringFormat sf = new StringFormat(); sf.Alignment = StringAlignment.Center; sf.LineAlignment = StringAlignment.Near;
-            using (Font font = new Font("Times New Roman", (float)fontsize)) { tg.DrawString(scaleLen.ToString(), font, Brushes.Black, new RectangleF((float)(left - 150 + rateScaleX * scaleLen / 2), header + 2, 300, 100), sf); }
+            using (Font font = new Font("Times New Roman", fontsize)) { tg.DrawString(scaleLen.ToString(), font, Brushes.Black, new RectangleF((float)(left - 150 + rateScaleX * scaleLen / 2), header + 2, 300, 100), sf); }
             sf.Dispose(); p1.Dispose();
         }
         static void plotbranch(branch root, Pen p, Graphics tg, double scaleX, double scaleY, float zx, float zy, int fontsize, FontStyle fs,bool subname)
@@ -297,7 +297,7 @@ namespace LDSymbolic
             StringFormat sf = new StringFormat(); sf.Alignment = StringAlignment.Near; sf.LineAlignment = StringAlignment.Center;
             // Only leaves are labelled unless subname is set, in which case internal nodes show
             // their names too.
-            if (subname || root.sub.Length==0) { using (Font font = new Font("Times New Roman", (float)fontsize,fs)) { tg.DrawString(root.name, font, Brushes.Black, new RectangleF((float)(zx + 5 + scaleX * (root.x + root.len)), (float)(zy + root.y * scaleY) - 20, 140, 40), sf); } }
+            if (subname || root.sub.Length==0) { using (Font font = new Font("Times New Roman", fontsize,fs)) { tg.DrawString(root.name, font, Brushes.Black, new RectangleF((float)(zx + 5 + scaleX * (root.x + root.len)), (float)(zy + root.y * scaleY) - 20, 140, 40), sf); } }
             sf.Dispose();
             foreach (branch br in root.sub) { plotbranch(br, p, tg, scaleX, scaleY, zx, zy,fontsize,fs,subname); }
         }
@@ -389,7 +389,7 @@ namespace LDSymbolic
         /// with the lowest total within-cluster sum of squares. UU must have at least K rows, or
         /// choosing K distinct start points never finishes.
         /// </summary>
-        public void Kmean(int K, double[,] UU, System.Random grnd, int nthread, ref double[] pos, ref int[] chrom, double[] CLen)
+        public void Kmean(int K, double[,] UU, Random grnd, int nthread, ref double[] pos, ref int[] chrom, double[] CLen)
         {
             Cluster[] clsbest = new Cluster[K];
             double minss = 1.0e300;
@@ -514,7 +514,7 @@ namespace LDSymbolic
         public static double Gamma(double x)
         {
             int n = 7;
-            if (x < 0.5D) { return 3.141592653589793D / (Math.Sin(3.141592653589793D * x) * Gamma(1.0D - x)); }
+            if (x < 0.5D) { return Math.PI / (Math.Sin(Math.PI * x) * Gamma(1.0D - x)); }
             x -= 1;
             double a = GAMMA_P[0];
             double t = x + n + 0.5D;
@@ -550,7 +550,7 @@ namespace LDSymbolic
             // x is kept inside (0,1) so that both logarithms stay finite.
             if (x <= 0.0000001) { x = 0.0000001; }
             if (x >= 0.9999999) { x = 0.9999999; }
-            return (alpha - 1) * Math.Log(x) + (beta - 1) * Math.Log(1.0 - x) + Form1.GammaLn(alpha + beta) - Form1.GammaLn(alpha) - Form1.GammaLn(beta);
+            return (alpha - 1) * Math.Log(x) + (beta - 1) * Math.Log(1.0 - x) + GammaLn(alpha + beta) - GammaLn(alpha) - GammaLn(beta);
         }
         public double NormPDFLn(double mean, double var, double x)
         {
@@ -563,7 +563,7 @@ namespace LDSymbolic
         /// random key, the array is sorted, and then the key is stripped off. This requires n &lt;=
         /// 65536. Equal keys are ordered by index.
         /// </summary>
-        public void GetRandSeq(System.Random rnd, int[] arr)
+        public void GetRandSeq(Random rnd, int[] arr)
         {
             int maxn = arr.Length;
             for (int i = 0; i < maxn; i++) { arr[i] = (rnd.Next() << 16) | i; }
@@ -614,7 +614,7 @@ namespace LDSymbolic
         public static double cy;
         public static double maxx;
         double[,] BINOMIAL;
-        public static MathNet.Numerics.LinearAlgebra.Matrix<double> VecOne;
+        public static Matrix<double> VecOne;
         public static _collect[,] s4pool;
         public static double[] truepos;
         public static int[] truechrom;
@@ -649,7 +649,7 @@ namespace LDSymbolic
         private void Form1_Load(object sender, EventArgs e)
         {
             double[,] A1 = { { 1 }, { 1 }, { 1 }, { 1 }, { 1 }, { 1 }, { 1 }, { 1 }, { 1 }, { 1 }, { 1 }, { 1 }, { 1 } };
-            VecOne = MathNet.Numerics.LinearAlgebra.Matrix<double>.Build.DenseOfArray(A1);
+            VecOne = Matrix<double>.Build.DenseOfArray(A1);
 
             toolStripButton11.Tag = 0;
             toolStripButton9.Tag = 1;
