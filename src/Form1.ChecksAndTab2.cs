@@ -45,7 +45,7 @@ namespace LDSymbolic
         /// v² or v³. Because this is double arithmetic, n = 0 or v = 0 gives Infinity or NaN
         /// instead of throwing.
         /// </summary>
-        private double[,] GetTab2(double n, double v) //Taб. 2: критические точки координат импульсного смещения -- типа2
+        private double[,] GetTab2(double n, double v)
         {
             double[,] Tab2 = new double[13, 4];
 

@@ -41,11 +41,11 @@ namespace LDSymbolic
             // Only the upper triangle is scanned, and only pairs with r2 above 0.2 become seeds.
             for (int i=0;i<c;i++)for (int j = i + 1; j < c; j++) {
                     if (r2[i, j].val > 0.2) {
-                    _r2sort andd;
-                    andd.l1 = i;
-                    andd.l2 = j;
-                    andd.val = r2[i, j].val;
-                    r2s.Add(andd);
+                    _r2sort pair;
+                    pair.l1 = i;
+                    pair.l2 = j;
+                    pair.val = r2[i, j].val;
+                    r2s.Add(pair);
                         }
                 }
             // Strongest pairs come first, so groups grow greedily by single linkage from the
