@@ -96,7 +96,7 @@ namespace LDSymbolic
                 int.Parse(toolStripTextBox6.Text), 
                 int.Parse(toolStripTextBox7.Text),
                 int.Parse(toolStripTextBox8.Text),
-                (ToolStripButton)sender != toolStripButton12, 3,
+                sender != toolStripButton12, 3,
                 int.Parse(toolStripTextBox10.Text), -1);
         }
 
