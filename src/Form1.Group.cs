@@ -544,7 +544,8 @@ namespace LDSymbolic
                 ids[0].pos = 0;
                 for (int i = 1; i < ids.Count; i++) { ids[i].pos = pos[i - 1]; }
                 ids = ids.OrderBy(o => o.pos).ToList();
-                for (int i = ids.Count - 1; i >= 0; i--) { ids[i].pos -= ids[0].pos; }
+                for (int i = 1; i < ids.Count; i++) { ids[i].pos -= ids[0].pos; }
+                ids[0].pos = 0;
             }
             
             /// <summary>
